@@ -1,0 +1,112 @@
+using System;
+using PgConn;
+using System.Data;
+using ERPService.Entity;
+
+namespace ERPService.Dao
+{
+    public class MenuDao
+    {
+ 
+        public ClsPgConn db { get; set; }
+
+        public DataTable GetMenuItemList()
+        {
+            // COALESCE maps a missing parent to 0, so top-level items can be found by parent_id =
+            // 0.
+            string sql = @"
+                            select 
+	                             mm.id
+	                            ,COALESCE(mm.parent_id,0) as parent_id
+	                            ,mm.seq_no
+	                            ,mm.caption
+	                            ,mm.dll_name
+	                            ,mm.module_name
+	                            ,mm.icon
+                            from menu_items mm
+                           ";
+
+            try
+            {
+
+                return db.execSQL(sql);
+
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+        }
+        
+        public DataTable GetMenuItemByRoleId(int RoleId)
+        {
+            // isnull is not a built-in PostgreSQL function, so this query depends on a
+            // user-defined isnull existing in the database. RoleId is never used in the SQL, so
+            // every menu item is returned.
+            string sql = @"
+                            select 
+	                             mm.id
+	                            ,isnull(mm.parent_id,0) as parent_id
+	                            ,mm.seq_no
+	                            ,mm.caption
+	                            ,mm.dll_name
+	                            ,mm.module_name
+	                            ,mm.icon
+	                            ,isnull(mm.allow_view,'N') as allow_view
+	                            ,isnull(mm.allow_save,'N') as allow_save
+	                            ,isnull(mm.allow_edit,'N') as allow_edit
+	                            ,isnull(mm.allow_delete,'N') as allow_delete
+	                            ,isnull(mm.allow_print,'N') as allow_print
+                            from menu_items mm
+                            ";
+
+            try
+            {
+
+                return db.execSQL(sql);
+
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+
+        }
+
+        public void MenuAddUpdate(MenuData tgm)
+        {
+            try
+            {
+
+                db.execUpdate("menu_item_addupdate", tgm.Id, tgm.ParentId, tgm.Caption, tgm.DllName
+                              , tgm.ModuleName, tgm.Icon);
+
+
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        public string MenuDelete(int MenuId)
+        {
+            string hasil;
+            try
+            {
+                // ToString on the scalar throws NullReferenceException if menu_remove returns
+                // null.
+                hasil = db.execScalar("menu_remove", MenuId).ToString();
+                return hasil;
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+    }
+
+
+}

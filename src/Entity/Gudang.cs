@@ -1,0 +1,7 @@
+namespace ERPService.Entity
+{
+    public static class Gudang
+    {
+        public const string GD_1 = "C1";
+    }
+}

@@ -1,0 +1,9 @@
+using ERPService.Entity;
+
+namespace ERPService.Utils
+{
+    public static class SessionInfo
+    {
+        public static UserLogin user;
+    }
+}
