@@ -44,6 +44,7 @@ namespace ERPService.Dao
                     auth.FullName = rs.Rows[0]["full_name"].ToString();
                     auth.RoleId = (int)rs.Rows[0]["role_id"];
                     auth.RoleName = rs.Rows[0]["role_name"].ToString();
+                    auth.IsActive = rs.Rows[0]["is_active"].ToString();
                 }
                
                 return auth;
