@@ -41,7 +41,8 @@ namespace ERPService.Dao
                                 cust.Name, 
                                 cust.PersonName, 
                                 cust.Address, 
-                                cust.Telp
+                                cust.Telp,
+                                cust.Email
 
                         ).ToString();
             }
