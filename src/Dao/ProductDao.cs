@@ -359,7 +359,7 @@ namespace ERPService.Dao
                  // is passed back to the caller unchanged.
                  result = db.execScalar("sp_product_addupdate_rev1", 
                      pm.ProductId, pm.ProductCode, pm.ProductName, pm.ProductTypeCode, 
-                      pm.Price, pm.PriceGrosir, pm.PriceRetail, pm.HppUnit, pm.UomId, pm.StokMin).ToString();
+                      pm.Price, pm.PriceGrosir, pm.PriceRetail, pm.HppUnit, pm.UomId, pm.StokMin, pm.Description).ToString();
 
             }
             catch(Exception ex) { throw ex; }
@@ -391,6 +391,7 @@ namespace ERPService.Dao
         {
             string result = string.Empty;
             try {
+                result = db.execScalar("proc_product_stok_init_add", pm.ProductId, pm.QtyAwal, pm.HppUnit).ToString();
                 return result;
             }
             catch (Exception ex) {
@@ -498,7 +499,7 @@ namespace ERPService.Dao
 	                            ,pd.product_code
 	                            ,pd.product_name
 	                            ,uom.description AS uom_desc
-	                            ,COALESCE(pd.last_cost,0) AS last_cost
+	                            ,COALESCE(lc.last_cost,0) AS last_cost
 	                            ,COALESCE(pd.unit_price_stok,0) AS avg_cost
 	                            ,COALESCE(pd.product_price,0) AS product_price 
 	                            ,'N'::char AS is_edit

@@ -15,6 +15,7 @@ namespace ERPService.Entity
         public int UomId { get; set; }
         public string ContainerCode { get; set; }
         public int StokMin { get; set; }
+        public int QtyAwal { get; set; }
         public decimal HppUnit { get; set; }
         public decimal HppUnitReal { get; set; }
     }
