@@ -155,7 +155,7 @@ BEGIN
 END $$ LANGUAGE plpgsql;
 
 -- One movement row (qty unsigned, direction in io_flag); '' or the refusal.
-CREATE FUNCTION sp_trans_mutasi_add(p_trans_date date, p_io_flag text, p_gudang_code text,
+CREATE FUNCTION sp_trans_mutasi_add(p_trans_date text, p_io_flag text, p_gudang_code text,
     p_trans_type_code text, p_ref_trans_id bigint, p_product_id integer, p_qty integer,
     p_unit_cost numeric, p_total_cost numeric) RETURNS text AS $$
 BEGIN
@@ -173,7 +173,7 @@ BEGIN
     END IF;
     INSERT INTO trans_mutasi (trans_date, io_flag, gudang_code, trans_type_code, ref_trans_id,
                               product_id, qty, unit_cost, total_cost)
-    VALUES (COALESCE(p_trans_date, current_date), p_io_flag, p_gudang_code, p_trans_type_code,
+    VALUES (COALESCE(p_trans_date::date, current_date), p_io_flag, p_gudang_code, p_trans_type_code,
             p_ref_trans_id, p_product_id, abs(p_qty), COALESCE(p_unit_cost, 0), COALESCE(p_total_cost, 0));
     RETURN '';
 END $$ LANGUAGE plpgsql;
@@ -260,7 +260,7 @@ BEGIN
     VALUES (p_product_id, 'INIT', p_qty, p_hpp, p_hpp, 'Y');
     v_msg := sp_inventory_item_update(p_product_id, 'GST', p_qty);
     IF v_msg <> '' THEN RETURN v_msg; END IF;
-    RETURN sp_trans_mutasi_add(current_date, 'I', 'GST', 'INIT', v_id, p_product_id, p_qty, p_hpp, p_qty * p_hpp);
+    RETURN sp_trans_mutasi_add(current_date::text, 'I', 'GST', 'INIT', v_id, p_product_id, p_qty, p_hpp, p_qty * p_hpp);
 END $$ LANGUAGE plpgsql;
 
 -- A quantity price level; called outside a transaction, so it checks before it writes.
