@@ -5,8 +5,8 @@
 CREATE TABLE mutasi_barang (
     mutasi_id        bigserial PRIMARY KEY,
     product_id       integer NOT NULL REFERENCES ms_product(product_id),
-    from_gudang_code varchar(20) NOT NULL REFERENCES ms_gudang(gudang_code),
-    to_gudang_code   varchar(20) NOT NULL REFERENCES ms_gudang(gudang_code),
+    from_gudang_code varchar NOT NULL REFERENCES ms_gudang(gudang_code),
+    to_gudang_code   varchar NOT NULL REFERENCES ms_gudang(gudang_code),
     qty              integer NOT NULL,
     unit_cost        numeric(18) NOT NULL,
     create_by        integer,
@@ -35,7 +35,7 @@ CREATE TABLE adjust_stok (
     adjust_stok_no   varchar(20) NOT NULL UNIQUE,
     adjust_stok_date timestamp NOT NULL DEFAULT now(),
     product_id       integer NOT NULL REFERENCES ms_product(product_id),
-    gudang_code      varchar(20) NOT NULL REFERENCES ms_gudang(gudang_code),
+    gudang_code      varchar NOT NULL REFERENCES ms_gudang(gudang_code),
     from_qty         integer NOT NULL,
     to_qty           integer NOT NULL,
     unit_cost        numeric(18) NOT NULL,
@@ -48,7 +48,7 @@ CREATE TABLE adjust_stok (
 CREATE TABLE inventory_item_batch (
     batch_id       bigserial PRIMARY KEY,
     product_id     integer NOT NULL REFERENCES ms_product(product_id),
-    container_code varchar(20) NOT NULL REFERENCES ms_gudang(gudang_code),
+    container_code varchar NOT NULL REFERENCES ms_gudang(gudang_code),
     expired_date   date NOT NULL,
     qty_adjust     numeric NOT NULL,
     qty_saldo      numeric NOT NULL,
