@@ -252,7 +252,7 @@ namespace ERPService.Dao
                 {
                     dt.EmpId = tbl.Rows[0]["emp_id"].GetFieldForLong();
                     dt.Address.AddressLine = tbl.Rows[0]["address_line"].ToString();
-                    dt.Address.City = string.Empty;
+                    dt.Address.City = tbl.Rows[0]["city"].ToString();
                     dt.Address.NoHp = tbl.Rows[0]["no_hp"].ToString();
                     dt.AgamaId = tbl.Rows[0]["agama_id"].GetFieldForInt();
                     dt.AgamaDesc = tbl.Rows[0]["agama_desc_indo"].ToString();
