@@ -49,7 +49,7 @@ namespace ERPService.Dao
                               (
                                   SELECT 
                                        a.emp_id
-                                      ,a.lama_belajar_jpn
+                                      ,a.lama_belajar AS lama_belajar_jpn
                                       ,a.periode_jpn 
                                   FROM hist_bahasa_jepang a
                                   WHERE a.emp_id = @1

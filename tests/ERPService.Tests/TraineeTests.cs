@@ -10,6 +10,8 @@ namespace ERPService.Tests
     public class TraineeTests
     {
         private readonly EmpSetupDataService setup = new EmpSetupDataService();
+        private readonly EmpHistoryService hst = new EmpHistoryService();
+        private readonly EmpCreateCvService cv = new EmpCreateCvService();
 
         private static DataRow Find(DataTable dt, string col, object val)
         {
@@ -152,6 +154,145 @@ namespace ERPService.Tests
             DataTable dt = new EmpKatalogService().execSqlTableOrView("ms_pendidikan");
             Assert.Equal(("SD", "SMP"), ((string)dt.Rows[0]["pddk_desc_indo"], (string)dt.Rows[1]["pddk_desc_indo"]));
             Assert.True(new EmpKatalogService().execSqlTableOrView("v_siswa_list").Columns.Contains("umur"));
+        }
+
+        [Fact]
+        public void T5_EducationHistory()
+        {
+            long emp = NewStudent().EmpId;
+            var p = new HstPendidikan { EmpId = emp, PendidikanId = 3, BlnMasuk = "07", ThnMasuk = "2015", BlnKeluar = "06", ThnKeluar = "2018", NamaSekolah = "SMA 1", JurusanJPN = "理科" };
+            Assert.Equal("", hst.HstPendidikanAddUpdate(p));
+            DataRow r = hst.HstPendidikanList(emp).Rows[0];
+            Assert.Equal(("SMA 1", "高等学校", "2015"), ((string)r["nama_sekolah"], (string)r["pddk_desc_japan"], (string)r["tahun_masuk"]));
+
+            p.Id = (long)r["id"];
+            p.NamaSekolah = "SMA 2";
+            Assert.Equal("", hst.HstPendidikanAddUpdate(p));
+            Assert.Equal("SMA 2", Assert.Single(hst.HstPendidikanList(emp).Rows.Cast<DataRow>())["nama_sekolah"]);
+            Assert.Equal("", hst.HstPendidikanDelete(p.Id));
+            Assert.Equal(0, hst.HstPendidikanList(emp).Rows.Count);
+        }
+
+        [Fact]
+        public void T6_JapaneseStudyHistory()
+        {
+            long emp = NewStudent().EmpId;
+            var b = new HstBelajarJepang { EmpId = emp, LamaBelajar = "6 bulan", BlnMasuk = "01", ThnMasuk = "2023", BlnKeluar = "06", ThnKeluar = "2023", PeriodeJPN = "2023年1月～6月" };
+            Assert.Equal("", hst.HstBahasaJepangAddUpdate(b));
+            DataRow r = hst.HstBahasaJepangList(emp).Rows[0];
+            Assert.Equal(("6 bulan", "2023年1月～6月"), ((string)r["lama_belajar"], (string)r["periode_jpn"]));
+
+            b.Id = (long)r["id"];
+            b.LamaBelajar = "8 bulan";
+            Assert.Equal("", hst.HstBahasaJepangAddUpdate(b));
+            Assert.Equal("8 bulan", Assert.Single(hst.HstBahasaJepangList(emp).Rows.Cast<DataRow>())["lama_belajar"]);
+            Assert.Equal("", hst.HstBahasaJepangDelete(b.Id));
+            Assert.Equal(0, hst.HstBahasaJepangList(emp).Rows.Count);
+        }
+
+        [Fact]
+        public void T7_WorkHistory()
+        {
+            long emp = NewStudent().EmpId;
+            var w = new HstPekerjaan { EmpId = emp, GajiJPY = 30000, BlnMasuk = "01", ThnMasuk = "2019", BlnKeluar = "12", ThnKeluar = "2021", NamaPerusahaan = "PT Maju", PosisiKerjaJPN = "溶接工", PeriodeJPN = "2019年～2021年" };
+            Assert.Equal("", hst.HstPekerjaanAddUpdate(w));
+            DataRow r = hst.HstPekerjaanList(emp).Rows[0];
+            Assert.Equal((30000, "PT Maju", "溶接工"), ((int)r["gaji_jpy"], (string)r["nama_perusahaan"], (string)r["posisi_pekerjaan_jpn"]));
+
+            w.Id = (long)r["id"];
+            w.GajiJPY = 35000;
+            Assert.Equal("", hst.HstPekerjaanAddUpdate(w));
+            Assert.Equal(35000, Assert.Single(hst.HstPekerjaanList(emp).Rows.Cast<DataRow>())["gaji_jpy"]);
+            Assert.Equal("", hst.HstPekerjaanDelete(w.Id));
+            Assert.Equal(0, hst.HstPekerjaanList(emp).Rows.Count);
+        }
+
+        [Fact]
+        public void T8_Family()
+        {
+            long emp = NewStudent().EmpId;
+            var k = new HstKeluarga { EmpId = emp, KeluargaCode = "AYAH", Nama = "Slamet", Usia = 50, Pekerjaan = "農業", JenisKerja = "自営" };
+            Assert.Equal("", hst.HstKeluargaAddUpdate(k));
+            DataRow r = hst.HstKeluargaList(emp).Rows[0];
+            Assert.Equal(("Slamet", "Ayah", "父", 50), ((string)r["nama"], (string)r["keluarga_desc_indo"], (string)r["keluarga_desc_japan"], (int)r["usia"]));
+
+            k.Id = (long)r["id"];
+            k.Usia = 51;
+            Assert.Equal("", hst.HstKeluargaAddUpdate(k));
+            Assert.Equal(51, Assert.Single(hst.HstKeluargaList(emp).Rows.Cast<DataRow>())["usia"]);
+            Assert.Equal("", hst.HstKeluargaDelete(k.Id));
+            Assert.Equal(0, hst.HstKeluargaList(emp).Rows.Count);
+        }
+
+        [Fact]
+        public void T10_StudentCv()
+        {
+            long emp = NewStudent().EmpId;
+            hst.HstPendidikanAddUpdate(new HstPendidikan { EmpId = emp, PendidikanId = 3, NamaSekolah = "SMA 1" });
+            hst.HstPendidikanAddUpdate(new HstPendidikan { EmpId = emp, PendidikanId = 2, NamaSekolah = "SMP 1" });
+            Assert.Equal("", hst.HstBahasaJepangAddUpdate(new HstBelajarJepang { EmpId = emp, LamaBelajar = "6 bulan", PeriodeJPN = "2023年" }));
+            hst.HstPekerjaanAddUpdate(new HstPekerjaan { EmpId = emp, GajiJPY = 30000, NamaPerusahaan = "PT Maju" });
+            hst.HstKeluargaAddUpdate(new HstKeluarga { EmpId = emp, KeluargaCode = "IBU", Nama = "Sri", Usia = 48 });
+
+            CvPerson p = cv.GetCvPersonByEmpId(emp);
+            Assert.Equal(("ブディ", "2000年03月15日", "男", "イスラム教", "未婚", "高等学校"),
+                (p.namaSiswaJPN, p.tglLahirJPN, p.sexJPN, p.agama_desc_japan, p.statusNikahJPN, p.pddkAkhirJPN));
+            Assert.Equal(("6 bulan", "2023年", "無", "右", "吸わない", "読書", 170),
+                (p.lamaBelajarJapan, p.periodeBelajarJapan, p.is_kriminal, p.tangan_dominan_jpn, p.merokok_jpn, p.hobiJPN, p.tinggiBadan));
+            Assert.True(p.usia >= 24);
+
+            CvRiwayat h = cv.GetCvRiwayatByEmpId(emp);
+            Assert.Equal(new[] { "中学校", "高等学校" }, h.pendidikan.Select(x => x.pddk_desc_japan));
+            Assert.Equal(("PT Maju", 30000), (h.pekerjaan[0].nama_perusahaan, h.pekerjaan[0].gaji_jpy));
+            Assert.Equal(("Sri", "母", 48), (h.keluarga[0].nama, h.keluarga[0].keluarga_desc_japan, h.keluarga[0].usia));
+
+            long order = NewOrder(TestData.Code("OR"));
+            setup.OrderCompanyItemAdd(new OrderCompanyItem { orderId = order, empId = emp, empStatusCode = "SELEKSI" });
+            Assert.Equal(emp, Assert.Single(cv.GetAllEmpPhotoByOrderId(order).Rows.Cast<DataRow>())["emp_id"]);
+        }
+
+        [Fact]
+        public void T11_StudentReport()
+        {
+            var e = NewStudent();
+            DataRow r = Assert.Single(cv.DatabaseSiswaList("", "", " AND emp.emp_id = " + e.EmpId).Rows.Cast<DataRow>());
+            Assert.Equal((e.NamaLengkap, "Jl. Dago 1", "SMA", "YA", "Las", 170m),
+                ((string)r["emp_name"], (string)r["alamat"], (string)r["pddk_terakhir"], (string)r["pengalaman_kerja"], (string)r["skill"], (decimal)r["tb"]));
+        }
+
+        [Fact]
+        public void T12_TraineeMonitoring()
+        {
+            long emp = NewStudent().EmpId;
+            string filter = " AND trn.emp_id = " + emp;
+            Assert.Equal("", cv.TraineeMonitorAddSiswa(new TraineeMonitor { EmpId = emp, Tahun = 2024 }));
+            var t = new TraineeMonitor { EmpId = emp, TraineeId = (long)cv.DaftarTraineeFilter(filter).Rows[0]["id"] };
+
+            Assert.Equal("", cv.TraineeTglSeleksi_Update(t.TraineeId, "2024-05-10"));
+            t.JenisPekerjaan = "溶接"; t.NamaKumiai = "Kumiai A"; t.NamaPerusahaan = "Osaka KK"; t.LamaKontrak = 3; t.Keterangan = "ok";
+            Assert.Equal("", cv.TraineeBulkUpdate(new System.Collections.Generic.List<TraineeMonitor> { t }));
+            t.TglBerangkatPlan = "2024-10"; t.TglPddkPlan = "2024-08-01";
+            Assert.Equal("", cv.TraineeUpdateTglBerangkat(t));
+            string lpk = TestData.Code("LPK");
+            setup.LPKDataAddOrUpdate(new MsLPK { NamaLpk = lpk });
+            t.AsalLPK = int.Parse((string)Find(setup.LKPDataList(), "nama_lpk", lpk)["lpk_id"]);
+            Assert.Equal("", cv.TraineeUpdateAsalLPK(t));
+
+            DataRow r = cv.DaftarTraineeFilter(filter).Rows[0];
+            Assert.Equal(("05/2024", "Kumiai A", "Osaka KK", 3, lpk), ((string)r["tgl_seleksi_label"], (string)r["nama_kumiai"], (string)r["perusahaan_penerima"], (int)r["lama_kontrak_kerja"], (string)r["nama_lpk"]));
+            Assert.Equal(("2024-10-01", "2024-08-01", "2027-10-01"), ((string)r["rencana_berangkat_value"], (string)r["tgl_pddk_value"], (string)r["tgl_pulang_value"]));
+
+            Assert.Equal("", cv.TraineeMonitorDelete(t));
+            Assert.Equal(0, cv.DaftarTraineeFilter(filter).Rows.Count);
+        }
+
+        [Fact]
+        public void T12_TraineeTwiceRefused()
+        {
+            long emp = NewStudent().EmpId;
+            Assert.Equal("", cv.TraineeMonitorAddSiswa(new TraineeMonitor { EmpId = emp, Tahun = 2024 }));
+            Assert.Equal("Siswa sudah terdaftar sebagai trainee !", cv.TraineeMonitorAddSiswa(new TraineeMonitor { EmpId = emp, Tahun = 2025 }));
+            Assert.Equal(1, cv.DaftarTraineeFilter(" AND trn.emp_id = " + emp).Rows.Count);
         }
 
         [Fact]
