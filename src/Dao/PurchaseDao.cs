@@ -174,7 +174,7 @@ namespace ERPService.Dao
                 }
 
                 SQL = @"
-                            SELECT * FROM sp_purchase_add(@1,@2,@3,@4,@5,@6) AS (purchase_id bigint, message varchar);
+                            SELECT * FROM sp_purchase_add(@1,@2,@3,@4,@5,@6,@7) AS (purchase_id bigint, message varchar);
                             ";
                 DataTable dt = db.execSQL(
                     SQL, 
@@ -183,7 +183,8 @@ namespace ERPService.Dao
                     pm.PurchaseDate,
                     pm.TotalItemsCost,
                     pm.KurirCost,
-                    pm.CreateBy);
+                    pm.CreateBy,
+                    pm.NoFaktur);
                 // The stored procedure returns one row. A non-empty message means it refused the
                 // header, and no items are written.
                 if (dt.Rows[0]["message"].ToString().Trim() != string.Empty)
@@ -246,7 +247,7 @@ namespace ERPService.Dao
                 }
 
                 SQL = @"
-                            SELECT * FROM sp_purchase_add(@1,@2,@3,@4,@5,@6) AS (purchase_id bigint, message varchar);
+                            SELECT * FROM sp_purchase_add(@1,@2,@3,@4,@5,@6,@7) AS (purchase_id bigint, message varchar);
                             ";
                 // The whole purchase is written through dbOnline, and db is not touched.
                 DataTable dt = dbOnline.execSQL(
@@ -256,7 +257,8 @@ namespace ERPService.Dao
                     pm.PurchaseDate,
                     pm.TotalItemsCost,
                     pm.KurirCost,
-                    pm.CreateBy);
+                    pm.CreateBy,
+                    pm.NoFaktur);
                 if (dt.Rows[0]["message"].ToString().Trim() != string.Empty)
                 {
                     RV.RetMsg = dt.Rows[0]["message"].ToString();
@@ -395,7 +397,7 @@ namespace ERPService.Dao
                 cek_sql = @"SELECT product_sku FROM ms_product 
                                WHERE 
                                    upper(product_sku) = @1 
-                               AND upper(product_name) LIKE CONCAT(@2, '%')";
+                               AND upper(product_name) LIKE CONCAT(@2::text, '%')";
 
                 cek_rcnt = 0;
                 foreach (var x in items)
