@@ -1,0 +1,223 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using ERPService.Entity;
+using ERPService.Service;
+using ERPService.Utils;
+using Xunit;
+
+namespace ERPService.Tests
+{
+    public class PurchaseTests
+    {
+        private readonly PurchaseService svc = new PurchaseService();
+        private static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
+
+        private static DataRow Row(DataTable t, string col, object val)
+        {
+            return t.Rows.Cast<DataRow>().SingleOrDefault(r => r[col].ToString() == val.ToString());
+        }
+
+        // Builds a service against the online database, as a client pointed there would.
+        private static T Online<T>(Func<T> make)
+        {
+            string local = Environment.GetEnvironmentVariable("ERP_DB");
+            Environment.SetEnvironmentVariable("ERP_DB", AppFactory.GetDbCnnString_Online());
+            try { return make(); }
+            finally { Environment.SetEnvironmentVariable("ERP_DB", local); }
+        }
+
+        private static int NewSupplier(CustomerService cs)
+        {
+            var s = new Supplier { Name = TestData.Code("SUP"), Address = "Jl. Pasar 1" };
+            Assert.Equal("", cs.SupplierAddUpdate(s));
+            return Convert.ToInt32(Row(cs.SupplierList(), "supplier_code", s.SupplierCode)["supplier_id"]);
+        }
+
+        private static ProductMaster NewProduct(ProductService ps)
+        {
+            string type = TestData.Code("T"), uom = TestData.Code("U");
+            ps.ProductTypeAddUpdate(new ProductType { Kode = type, Deskripsi = "Jenis" });
+            Assert.Equal("", ps.SatuanBarangAddOrUpdate("", uom, true));
+            var pm = new ProductMaster
+            {
+                ProductCode = TestData.Code("P"), ProductName = "Barang " + type, ProductTypeCode = type,
+                UomId = Convert.ToInt32(Row(ps.GetUomList(), "uom_name", uom)["uom_id"]), Price = 4000, HppUnit = 2000
+            };
+            Assert.Equal("", ps.ProductMasterAddUpdate(pm));
+            pm.ProductId = Convert.ToInt32(Row(ps.ProductMasterList(), "product_sku", pm.ProductCode)["product_id"]);
+            return pm;
+        }
+
+        private static PurchaseMaster Order(int supplierId, int productId, int qty, decimal cost, decimal kurir = 0)
+        {
+            return new PurchaseMaster
+            {
+                SupplierId = supplierId, PurchaseDate = Today, NoFaktur = TestData.Code("F"), KurirCost = kurir,
+                TotalItemsCost = qty * cost, CreateBy = 1,
+                ItemList = new List<TransMutasi> { new TransMutasi {
+                    ProductId = productId, Qty = qty, UnitCost = cost, TotalCost = qty * cost, IOFlag = "I",
+                    GudangCode = Gudang.GD_1, TransTypeCode = TRANS_TYPE_CODE.BELI, TransDate = Today } }
+            };
+        }
+
+        private static decimal Stock(InventoryService inv, int productId)
+        {
+            DataRow r = Row(inv.ProductStokList(Gudang.GD_1), "product_id", productId);
+            return r == null ? 0 : Convert.ToDecimal(r["qty_stock"]);
+        }
+
+        private static decimal Balance(long purchaseId)
+        {
+            return Convert.ToDecimal(new AccessService().ExecSql4Report(
+                "SELECT invoice_balance FROM invoice WHERE purchase_id = @1", new object[] { purchaseId }).Rows[0][0]);
+        }
+
+        // A supplier, a product and a purchase of 10 at 2500 into C1.
+        private (int sup, ProductMaster pm, PurchaseMaster pc) Bought(decimal kurir = 0)
+        {
+            int sup = NewSupplier(new CustomerService());
+            ProductMaster pm = NewProduct(new ProductService());
+            PurchaseMaster pc = Order(sup, pm.ProductId, 10, 2500, kurir);
+            Assert.Equal("", svc.PurchaseAddUpdate(pc).RetMsg);
+            return (sup, pm, pc);
+        }
+
+        private PurchaseReturn Return(PurchaseMaster pc, ProductMaster pm, int qty)
+        {
+            return new PurchaseReturn
+            {
+                PurchaseId = pc.PurchaseId, PurchaseReturnDate = Today, Amount = qty * 2500, Remarks = "Rusak",
+                Items = new List<PurchaseReturnItem> { new PurchaseReturnItem {
+                    ProductId = pm.ProductId, ProductName = pm.ProductName, Qty = qty, UnitPrice = 2500, Amount = qty * 2500 } }
+            };
+        }
+
+        [Fact]
+        public void B1_RecordPurchase_StockIn_InvoiceOpen()
+        {
+            var (sup, pm, pc) = Bought(5000);
+            Assert.StartsWith("PC", pc.PurchaseNo);
+            Assert.Equal(10, Stock(new InventoryService(), pm.ProductId));
+            Assert.Equal(30000, Balance(pc.PurchaseId));
+
+            Assert.NotNull(Row(svc.SupplierList(), "supplier_id", sup));
+            DataRow m = Row(svc.PurchaseMasterList(Today, Today), "purchase_id", pc.PurchaseId);
+            Assert.Equal((pc.PurchaseNo, 25000m, 30000m),
+                (m["purchase_no"].ToString(), Convert.ToDecimal(m["total_items_cost"]), Convert.ToDecimal(m["final_total_cost"])));
+            Assert.Equal(25000m, Convert.ToDecimal(svc.PurchaseDetailListByPurchaseId(pc.PurchaseId).Rows[0]["total_cost"]));
+            PurchaseItems it = svc.GetPurchaseItems(pc.PurchaseId).Single();
+            Assert.Equal((pm.ProductCode, 10m, 25000m), (it.ProductCode, it.Qty, it.SubTotal));
+            Assert.Equal(pc.NoFaktur, Row(svc.PurchaseListBySupplier(sup), "purchase_id", pc.PurchaseId)["no_faktur"]);
+        }
+
+        [Fact]
+        public void B2_CopyToOnline_StockInThere()
+        {
+            int sup = NewSupplier(Online(() => new CustomerService()));
+            ProductMaster pm = NewProduct(Online(() => new ProductService()));
+            var sale = new List<SaleItems> { new SaleItems { ProductCode = pm.ProductCode.ToLower(), ProductName = pm.ProductName.Substring(0, 6) } };
+            Assert.Equal("", svc.IsExistProductInOnline(sale));
+
+            PurchaseMaster pc = Order(sup, pm.ProductId, 7, 3000);
+            Assert.Equal("", svc.PurchaseAddUpdate_MutasiOnline(pc).RetMsg);
+            Assert.Equal(7, Stock(Online(() => new InventoryService()), pm.ProductId));
+            Assert.NotNull(Row(Online(() => new PurchaseService()).PurchaseMasterList(Today, Today), "purchase_id", pc.PurchaseId));
+        }
+
+        [Fact]
+        public void B2_ProductMissingOnline_Refused()
+        {
+            ProductMaster on = NewProduct(Online(() => new ProductService()));
+            ProductMaster pm = NewProduct(new ProductService());
+            var found = new SaleItems { ProductCode = on.ProductCode, ProductName = on.ProductName };
+            var missing = new SaleItems { ProductCode = pm.ProductCode, ProductName = pm.ProductName };
+            Assert.Contains(pm.ProductCode, svc.IsExistProductInOnline(new List<SaleItems> { found, missing }));
+
+            // Same code online, another name: refused too.
+            found.ProductName = "Lain";
+            Assert.Contains(on.ProductCode, svc.IsExistProductInOnline(new List<SaleItems> { found }));
+        }
+
+        [Fact]
+        public void B3_CorrectLine_StockAndInvoiceFollow()
+        {
+            var (sup, pm, pc) = Bought();
+            var k = new ItemKoreksi
+            {
+                PurchaseItemId = pc.ItemList[0].RefTransId, ProductId = pm.ProductId,
+                FromQty = 10, FromUnitCost = 2500, ToQty = 8, ToUnitCost = 3000
+            };
+            Assert.Equal("", svc.PurchaseKoreksi(pc.PurchaseId, new List<ItemKoreksi> { k }));
+            Assert.Equal(8, Stock(new InventoryService(), pm.ProductId));
+            Assert.Equal(24000, Balance(pc.PurchaseId));
+            DataRow d = svc.PurchaseDetailListByPurchaseId(pc.PurchaseId).Rows[0];
+            Assert.Equal((8m, 24000m), (Convert.ToDecimal(d["qty"]), Convert.ToDecimal(d["total_cost"])));
+
+            // The stored line is now 8 at 3000, so the same correction no longer matches and is refused.
+            Assert.ThrowsAny<Exception>(() => svc.PurchaseKoreksi(pc.PurchaseId, new List<ItemKoreksi> { k }));
+            Assert.Equal(8, Stock(new InventoryService(), pm.ProductId));
+        }
+
+        [Fact]
+        public void B4_SupplierChange_WithAuditEntry()
+        {
+            var (sup, pm, pc) = Bought();
+            int to = NewSupplier(new CustomerService());
+            string note = TestData.Code("AUD");
+            var spc = new SupplierChangePurchase { trx_id = pc.PurchaseId, from_supplier_id = sup, to_supplier_id = to, reason = note };
+            Assert.Equal("", svc.SupplierChangeTrans(new AuditLog { LogTypeCode = "SUPPLIER_CHANGE", ContentLog = note }, spc));
+
+            Assert.Null(Row(svc.PurchaseListBySupplier(sup), "purchase_id", pc.PurchaseId));
+            Assert.NotNull(Row(svc.PurchaseListBySupplier(to), "purchase_id", pc.PurchaseId));
+            Assert.Equal(1, new AccessService().ExecSql4Report(
+                "SELECT 1 FROM audit_log WHERE content_log = @1", new object[] { note }).Rows.Count);
+        }
+
+        [Fact]
+        public void B5_ReturnGoods_StockOut()
+        {
+            var (sup, pm, pc) = Bought();
+            DataRow l = svc.GetPurchaseItemsLookUp(pc.PurchaseId).Rows[0];
+            Assert.Equal((pm.ProductCode, 2500m), (l["product_code"].ToString(), Convert.ToDecimal(l["unit_price"])));
+
+            PurchaseReturn prt = Return(pc, pm, 4);
+            Assert.Equal("", svc.PurchaseReturnAdd(prt).RetMsg);
+            Assert.StartsWith("PR", prt.PurchaseReturnNo);
+            Assert.Equal(6, Stock(new InventoryService(), pm.ProductId));
+            Assert.Equal(25000, Balance(pc.PurchaseId));
+
+            Assert.NotNull(Row(svc.PurchaseReturnList("SUPPLIER", sup.ToString(), ""), "purchase_return_code", prt.PurchaseReturnNo));
+            PurchaseReturn got = svc.PurchaseReturnDataById(prt.PurchaseReturnId);
+            Assert.Equal((pc.PurchaseNo, pc.NoFaktur, 10000m), (got.PurchaseNo, got.NoFaktur, got.Amount));
+            Assert.Equal((pm.ProductCode, 4m), (got.Items.Single().ProductCode, got.Items.Single().Qty));
+        }
+
+        [Fact]
+        public void B6_ApplyReturnToInvoice()
+        {
+            var (sup, pm, pc) = Bought();
+            PurchaseReturn prt = Return(pc, pm, 4);
+            Assert.Equal("", svc.PurchaseReturnAdd(prt).RetMsg);
+
+            Assert.Equal("", svc.PurchaseReturnApplyInvoiceBalance(prt));
+            Assert.Equal(15000, Balance(pc.PurchaseId));
+            Assert.Equal(6, Stock(new InventoryService(), pm.ProductId));
+            DataRow p = Row(svc.GetPaymentPurchaseList(prt.InvoiceId), "pay_ref_no", prt.PurchaseReturnNo);
+            Assert.Equal(10000m, Convert.ToDecimal(p["amount"]));
+        }
+
+        [Fact]
+        public void ReturnOfMoreThanBought_RefusedAndRolledBack()
+        {
+            var (sup, pm, pc) = Bought();
+            Assert.Equal("", svc.PurchaseReturnAdd(Return(pc, pm, 4)).RetMsg);
+
+            PurchaseReturn prt = Return(pc, pm, 7);
+            Assert.NotEqual("", svc.PurchaseReturnAdd(prt).RetMsg);
+            Assert.Equal(6, Stock(new InventoryService(), pm.ProductId));
+            Assert.Single(svc.PurchaseReturnList("SUPPLIER", sup.ToString(), "").Rows.Cast<DataRow>());
+        }
+    }
+}
