@@ -288,9 +288,14 @@ BEGIN
 END;
 $$ LANGUAGE plpgsql;
 
--- Sets a purchase return against the invoice: total_retur up, balance down.
+-- Sets a purchase return against the invoice: total_retur up, balance down. The amount must be covered by
+-- the purchase's returns not yet applied (the DAO flags the return only afterwards), so applying twice is refused.
 CREATE FUNCTION proc_invoice_return_purchase(p_invoice_id bigint, p_amount numeric) RETURNS text AS $$
 BEGIN
+    IF p_amount > (SELECT COALESCE(sum(pr.amount), 0) FROM purchase_return pr JOIN invoice i ON i.purchase_id = pr.purchase_id
+                   WHERE i.invoice_id = p_invoice_id AND pr.is_apply_invoice IS NULL) THEN
+        RETURN 'Retur sudah dipotong ke invoice atau nilainya melebihi retur !';
+    END IF;
     UPDATE invoice SET total_retur = total_retur + p_amount,
                        invoice_balance = total_price - discount + charge_amount - (total_retur + p_amount) - total_paid
     WHERE invoice_id = p_invoice_id AND purchase_id IS NOT NULL;

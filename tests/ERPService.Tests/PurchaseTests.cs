@@ -68,9 +68,9 @@ namespace ERPService.Tests
             return r == null ? 0 : Convert.ToDecimal(r["qty_stock"]);
         }
 
-        private static decimal Balance(long purchaseId)
+        private static decimal Balance(long purchaseId, AccessService acc = null)
         {
-            return Convert.ToDecimal(new AccessService().ExecSql4Report(
+            return Convert.ToDecimal((acc ?? new AccessService()).ExecSql4Report(
                 "SELECT invoice_balance FROM invoice WHERE purchase_id = @1", new object[] { purchaseId }).Rows[0][0]);
         }
 
@@ -123,6 +123,7 @@ namespace ERPService.Tests
             PurchaseMaster pc = Order(sup, pm.ProductId, 7, 3000);
             Assert.Equal("", svc.PurchaseAddUpdate_MutasiOnline(pc).RetMsg);
             Assert.Equal(7, Stock(Online(() => new InventoryService()), pm.ProductId));
+            Assert.Equal(21000, Balance(pc.PurchaseId, Online(() => new AccessService())));
             Assert.NotNull(Row(Online(() => new PurchaseService()).PurchaseMasterList(Today, Today), "purchase_id", pc.PurchaseId));
         }
 
@@ -171,6 +172,7 @@ namespace ERPService.Tests
 
             Assert.Null(Row(svc.PurchaseListBySupplier(sup), "purchase_id", pc.PurchaseId));
             Assert.NotNull(Row(svc.PurchaseListBySupplier(to), "purchase_id", pc.PurchaseId));
+            Assert.Equal(25000, Balance(pc.PurchaseId));
             Assert.Equal(1, new AccessService().ExecSql4Report(
                 "SELECT 1 FROM audit_log WHERE content_log = @1", new object[] { note }).Rows.Count);
         }
@@ -206,6 +208,9 @@ namespace ERPService.Tests
             Assert.Equal(6, Stock(new InventoryService(), pm.ProductId));
             DataRow p = Row(svc.GetPaymentPurchaseList(prt.InvoiceId), "pay_ref_no", prt.PurchaseReturnNo);
             Assert.Equal(10000m, Convert.ToDecimal(p["amount"]));
+
+            Assert.NotEqual("", svc.PurchaseReturnApplyInvoiceBalance(prt));
+            Assert.Equal(15000, Balance(pc.PurchaseId));
         }
 
         [Fact]
