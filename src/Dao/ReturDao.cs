@@ -36,6 +36,7 @@ namespace ERPService.Dao
                         INNER JOIN ms_customer mc on sl.customer_id = mc.customer_id
                         WHERE
 	                        rm.retur_id > 0
+                        AND rm.retur_type_code = 'JUAL'
                         {0}
                         ORDER BY rm.retur_date DESC
                         LIMIT 2000    
@@ -58,6 +59,7 @@ namespace ERPService.Dao
                         INNER JOIN purchase pc ON rm.trans_ref_id = pc.purchase_id
                         WHERE
                             rm.retur_id > 0
+                        AND rm.retur_type_code <> 'JUAL'
                         {0}
                         ORDER BY rm.retur_date DESC
                         LIMIT 2000    
@@ -271,6 +273,7 @@ namespace ERPService.Dao
                     INNER JOIN ms_product c ON b.product_id = c.product_id
                     WHERE
                         a.trans_ref_id = @1
+                    AND a.retur_type_code = 'JUAL'
                 ";
 
                 return db.execSQL(SQL, saleId);
