@@ -65,7 +65,10 @@ namespace ERPService.Dao
                 foreach (SaleItems itm in sale.Items)
                 {
                     if (itm.TotalPrice > 0)
+                    {
                         itm.UnitHpp = pdkDao.GetProductById(itm.ProductId).HppUnit;
+                        itm.TotalHpp = itm.UnitHpp * itm.Qty;
+                    }
 
                     long sale_itm_id = ModUtils.GetFieldForLong(db.execScalar("sp_sale_item_add_rev1"
                                                                     , sale.SaleId
@@ -758,11 +761,11 @@ namespace ERPService.Dao
                             SELECT 
                                     inv.invoice_id
                                    ,inv.sale_id
-                                   ,sl.sale_code
+                                   ,sl.sale_no AS sale_code
                                    ,to_char(sl.sale_date,'DD/MM/YYYY') AS sale_date
                                    ,inv.charge_amount 
-                                   ,inv.balance_due
-                                   ,CASE WHEN inv.settle_date IS NULL THEN 'OPEN' ELSE 'CLOSE' END AS status
+                                   ,inv.invoice_balance AS balance_due
+                                   ,CASE WHEN inv.invoice_balance > 0 THEN 'OPEN' ELSE 'CLOSE' END AS status
                             FROM invoice inv
                             INNER JOIN sales sl ON inv.sale_id = sl.sale_id
                             WHERE  sl.customer_id = @1
