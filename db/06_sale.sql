@@ -124,13 +124,22 @@ $$ LANGUAGE plpgsql;
 CREATE FUNCTION sp_sale_item_add_rev1(p_sale_id bigint, p_product_id integer, p_qty numeric, p_unit_price numeric,
         p_unit_hpp numeric, p_unit_hpp_real numeric, p_total_price numeric, p_total_hpp numeric,
         p_total_hpp_real numeric) RETURNS bigint AS $$
+DECLARE
+    v_id bigint;
+BEGIN
+    -- The stock movement carries the qty as a whole number, so the line must too.
+    IF COALESCE(p_qty, 0) <= 0 OR p_qty <> trunc(p_qty) THEN
+        RAISE EXCEPTION 'Qty penjualan harus bilangan bulat lebih dari 0 !';
+    END IF;
     INSERT INTO sale_product (sale_id, product_id, qty, unit_price, hpp_unit_cost, hpp_unit_real, total_price,
                               total_hpp, total_hpp_real)
     VALUES (p_sale_id, p_product_id, p_qty, COALESCE(p_unit_price, 0), COALESCE(p_unit_hpp, 0),
             COALESCE(p_unit_hpp_real, 0), COALESCE(p_total_price, 0), COALESCE(p_total_hpp, 0),
             COALESCE(p_total_hpp_real, 0))
-    RETURNING sale_product_id;
-$$ LANGUAGE sql;
+    RETURNING sale_product_id INTO v_id;
+    RETURN v_id;
+END;
+$$ LANGUAGE plpgsql;
 
 -- The sale's invoice (p_invoice_id is always 0: a new one); the DAO does not check the result, so refusals raise.
 CREATE FUNCTION sp_invoice_add(p_invoice_id integer, p_invoice_no text, p_sale_id bigint, p_invoice_date text,

@@ -157,13 +157,14 @@ namespace ERPService.Tests
                                            UnitPrice = 20000, HppUnitCost = 5000, RevisiTypeCode = "INSERT", CreateBy = 1 };
             Assert.Equal("", svc.SaleProductRevisiAdd(chg));
             Assert.Equal(8, Stock(b));
-            Assert.Equal((100000m, 100000m), (svc.InvoiceDataBySaleId(sale.SaleId).TotalPrice, svc.InvoiceDataBySaleId(sale.SaleId).InvoiceBalance));
+            Invoice inv = svc.InvoiceDataBySaleId(sale.SaleId);
+            Assert.Equal((100000m, 100000m), (inv.TotalPrice, inv.InvoiceBalance));
 
             chg = new SaleItemChange { SaleProductId = lineA, SaleId = sale.SaleId, InvoiceId = sale.InvoiceId, ProductId = a,
                                        Qty = 4, UnitPrice = 15000, HppUnitCost = 10000, RevisiTypeCode = "DELETE", CreateBy = 1 };
             Assert.Equal("", svc.SaleProductRevisiAdd(chg));
             Assert.Equal(10, Stock(a));
-            Invoice inv = svc.InvoiceDataBySaleId(sale.SaleId);
+            inv = svc.InvoiceDataBySaleId(sale.SaleId);
             Assert.Equal((40000m, 40000m), (inv.TotalPrice, inv.InvoiceBalance));
             Assert.Equal(b, (int)svc.SaleDetailById(sale.SaleId).Rows.Cast<DataRow>().Single()["product_id"]);
         }
