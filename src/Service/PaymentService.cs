@@ -77,6 +77,32 @@ namespace ERPService.Service
             }
         }
 
+        public ResultValue PaymentAdd4Purchase(Payment pay)
+        {
+            ResultValue res = new ResultValue();
+
+            db.beginTransaction(IsolationLevel.ReadCommitted);
+            try
+            {
+                res = payDao.PaymentAdd4Purchase(pay);
+
+                if (res.RetMsg.Trim() == string.Empty)
+                {
+                    db.commitTrans();
+                }
+                else
+                {
+                    db.rollBackTrans();
+                }
+                return res;
+            }
+            catch (Exception ex)
+            {
+                db.rollBackTrans();
+                throw ex;
+            }
+        }
+
         public string PaymentDelete(Payment pay)
         {
             string ret = string.Empty;
