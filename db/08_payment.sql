@@ -115,7 +115,7 @@ CREATE FUNCTION sp_payment_add(p_pay_ref_no text, p_pay_date text, p_pay_group t
                                p_nama_pembayar text) RETURNS bigint AS $$
     INSERT INTO payment (payment_no, payment_date, payment_type_code, payment_method_code, pay_amount,
                          create_by, remarks, nama_pembayar)
-    VALUES (p_pay_ref_no, p_pay_date::date, p_pay_group, NULLIF(p_method, ''), p_amount,
+    VALUES (p_pay_ref_no, p_pay_date::date, p_pay_group, p_method, p_amount,
             p_create_by, p_remarks, p_nama_pembayar)
     RETURNING payment_id;
 $$ LANGUAGE sql;
