@@ -190,17 +190,13 @@ BEGIN
 END;
 $$ LANGUAGE plpgsql;
 
--- The caller drops the result, so a refusal is an exception. Without a return date, it is the
--- departure plus the contract length in years.
+-- The caller drops the result, so a refusal is an exception.
 CREATE FUNCTION sp_trainee_update_tgl_berangkat(p_trainee_id bigint, p_tgl_berangkat text, p_tgl_pddk text,
         p_tgl_pulang text, p_lama_kontrak integer) RETURNS text AS $$
-DECLARE
-    v_berangkat date := emp_text_to_date(p_tgl_berangkat);
 BEGIN
-    UPDATE trainee_monitor SET rencana_berangkat = v_berangkat,
+    UPDATE trainee_monitor SET rencana_berangkat = emp_text_to_date(p_tgl_berangkat),
            rencana_pddk_intensive = emp_text_to_date(p_tgl_pddk),
-           rencana_pulang = COALESCE(emp_text_to_date(p_tgl_pulang),
-                                     (v_berangkat + make_interval(years => p_lama_kontrak))::date),
+           rencana_pulang = emp_text_to_date(p_tgl_pulang),
            lama_kontrak_kerja = p_lama_kontrak
     WHERE id = p_trainee_id AND cancel_date IS NULL;
     IF NOT FOUND THEN

@@ -271,7 +271,7 @@ namespace ERPService.Tests
             Assert.Equal("", cv.TraineeTglSeleksi_Update(t.TraineeId, "2024-05-10"));
             t.JenisPekerjaan = "溶接"; t.NamaKumiai = "Kumiai A"; t.NamaPerusahaan = "Osaka KK"; t.LamaKontrak = 3; t.Keterangan = "ok";
             Assert.Equal("", cv.TraineeBulkUpdate(new System.Collections.Generic.List<TraineeMonitor> { t }));
-            t.TglBerangkatPlan = "2024-10"; t.TglPddkPlan = "2024-08-01";
+            t.TglBerangkatPlan = "2024-10"; t.TglPddkPlan = "2024-08-01"; t.TglPulang = "2027-10-01";
             Assert.Equal("", cv.TraineeUpdateTglBerangkat(t));
             string lpk = TestData.Code("LPK");
             setup.LPKDataAddOrUpdate(new MsLPK { NamaLpk = lpk });
