@@ -5,6 +5,7 @@ using System.Linq;
 using ERPService.Entity;
 using ERPService.Service;
 using Xunit;
+using static ERPService.Tests.TestData;
 
 namespace ERPService.Tests
 {
@@ -12,21 +13,6 @@ namespace ERPService.Tests
     {
         private readonly InventoryService inv = new InventoryService();
         private readonly ProductService prd = new ProductService();
-
-        // A new product (unit cost 2000.4) with `qty` in GST, put there by an adjustment.
-        private int NewProduct(int qty)
-        {
-            string type = TestData.Code("T"), uom = TestData.Code("U"), sku = TestData.Code("P");
-            prd.ProductTypeAddUpdate(new ProductType { Kode = type, Deskripsi = "Jenis " + type });
-            Assert.Equal("", prd.SatuanBarangAddOrUpdate(uom, uom, true));
-            int uomId = Convert.ToInt32(prd.GetUomList().AsEnumerable().Single(r => r["uom_name"].ToString() == uom)["uom_id"]);
-            Assert.Equal("", prd.ProductMasterAddUpdate(new ProductMaster {
-                ProductCode = sku, ProductName = "Barang " + sku, ProductTypeCode = type,
-                Price = 3000, PriceGrosir = 2800, PriceRetail = 3000, HppUnit = 2000.4m, UomId = uomId }));
-            int id = Convert.ToInt32(prd.ProductMasterList().AsEnumerable().Single(r => r["product_sku"].ToString() == sku)["product_id"]);
-            if (qty > 0) Assert.Equal("", inv.AdjustStokAdd(Adj(id, "GST", 0, qty)));
-            return id;
-        }
 
         private static AdjustStok Adj(int id, string gudang, int from, int to, string type = null, string refNo = null)
         {
@@ -54,7 +40,7 @@ namespace ERPService.Tests
             Assert.Contains("GST", codes);
             Assert.Contains("C1", codes);
 
-            int id = NewProduct(7);
+            int id = NewProduct(2000.4m, 7).ProductId;
             DataRow r = Row(id, "GST");
             Assert.Equal(7m, Convert.ToDecimal(r["qty_stock"]));
             Assert.Equal("GST", r["gudang_code"].ToString());
@@ -64,7 +50,7 @@ namespace ERPService.Tests
         [Fact]
         public void TransferMovesStockBetweenWarehouses()
         {
-            int id = NewProduct(10);
+            int id = NewProduct(2000.4m, 10).ProductId;
             var m = new MutasiBarang { ProductId = id, FromGudangCode = "GST", ToGudangCode = "C1", QtyMutasi = 4, CreateBy = 1 };
             Assert.Equal("", inv.MutasiBarangAdd(m));
             Assert.True(m.MutasiId > 0);
@@ -76,7 +62,7 @@ namespace ERPService.Tests
         [Fact]
         public void TransferOfMoreThanTheSourceHoldsIsRefused()
         {
-            int id = NewProduct(10);
+            int id = NewProduct(2000.4m, 10).ProductId;
             var m = new MutasiBarang { ProductId = id, FromGudangCode = "GST", ToGudangCode = "C1", QtyMutasi = 11, CreateBy = 1 };
             Assert.NotEqual("", inv.MutasiBarangAdd(m).Trim());
             Assert.Equal(10m, Stock(id, "GST"));
@@ -88,7 +74,7 @@ namespace ERPService.Tests
         {
             Assert.Contains("OPNM", inv.AdjustTypesList().AsEnumerable().Select(r => r["adjust_type_code"].ToString()));
 
-            int id = NewProduct(0);
+            int id = NewProduct(2000.4m, 0).ProductId;
             AdjustStok a = Adj(id, "GST", 0, 10, "OPNM", "");
             Assert.Equal("", inv.AdjustStokAddRev1(a));
             Assert.Equal(10m, Stock(id, "GST"));
@@ -109,7 +95,7 @@ namespace ERPService.Tests
         [Fact]
         public void AdjustWithInvalidReferenceIsRefused()
         {
-            int id = NewProduct(5);
+            int id = NewProduct(2000.4m, 5).ProductId;
             int before = inv.AdjustStokList("2000-01-01", "2999-12-31").Rows.Count;
             Assert.NotEqual("", inv.AdjustStokAddRev1(Adj(id, "GST", 5, 9, "KOREKSI", TestData.Code("X"))).Trim());
             Assert.Equal(5m, Stock(id, "GST"));
@@ -119,7 +105,7 @@ namespace ERPService.Tests
         [Fact]
         public void ExpiryBatches()
         {
-            int id = NewProduct(10);
+            int id = NewProduct(2000.4m, 10).ProductId;
             var b = new AdjustBatchExpired { ProductId = id, ContainerId = "GST", ExpiredDate = "2027-03-31", QtyAdjust = 6, QtySaldo = 6 };
             Assert.Equal("", inv.InventoryBatchAdjustAdd(b));
             var over = new AdjustBatchExpired { ProductId = id, ContainerId = "GST", ExpiredDate = "2027-01-31", QtyAdjust = 5, QtySaldo = 5 };

@@ -5,6 +5,7 @@ using System.Linq;
 using ERPService.Entity;
 using ERPService.Service;
 using Xunit;
+using static ERPService.Tests.TestData;
 
 namespace ERPService.Tests
 {
@@ -13,16 +14,8 @@ namespace ERPService.Tests
         private readonly PaymentService svc = new PaymentService();
         private readonly SaleService sale = new SaleService();
         private readonly CustomerService cust = new CustomerService();
-        private static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
 
         private static DataRow[] Rows(DataTable dt) => dt.Rows.Cast<DataRow>().ToArray();
-
-        private int NewCustomer()
-        {
-            var c = new Customer { Name = TestData.Code("PY"), Address = "Jl. Anggrek 2" };
-            Assert.Equal("", cust.CustomerAddOrUpdate(c));
-            return cust.GetCustomerByCustCode(c.CustomerCode).CustomerId;
-        }
 
         private SaleMaster NewSale(int custId, decimal total)
         {
@@ -137,11 +130,9 @@ namespace ERPService.Tests
         [Fact]
         public void B7_PayPurchaseInvoice()
         {
-            var sp = new Supplier { Name = TestData.Code("SP"), Address = "Jl. Melati" };
-            Assert.Equal("", cust.SupplierAddUpdate(sp));
             var ps = new PurchaseService();
             var pm = new PurchaseMaster { PurchaseDate = Today, TotalItemsCost = 180000, KurirCost = 20000, GudangCode = "GST",
-                SupplierId = (int)Rows(cust.SupplierList()).Single(r => r["supplier_code"].Equals(sp.SupplierCode))["supplier_id"],
+                SupplierId = NewSupplier(),
                 CreateBy = 1, ItemList = new List<TransMutasi>() };
             Assert.Equal("", ps.PurchaseAddUpdate(pm).RetMsg);
             Func<DataRow> inv = () => new AccessService().ExecSql4Report(

@@ -5,17 +5,13 @@ using System.Linq;
 using ERPService.Entity;
 using ERPService.Service;
 using Xunit;
+using static ERPService.Tests.TestData;
 
 namespace ERPService.Tests
 {
     public class ProductTests
     {
         private readonly ProductService svc = new ProductService();
-
-        private static DataRow Row(DataTable t, string col, object val)
-        {
-            return t.Rows.Cast<DataRow>().SingleOrDefault(r => r[col].ToString() == val.ToString());
-        }
 
         private static decimal Num(DataRow r, string col)
         {
@@ -34,28 +30,6 @@ namespace ERPService.Tests
             string name = TestData.Code("U");
             Assert.Equal("", svc.SatuanBarangAddOrUpdate("", name, true));
             return Convert.ToInt32(Row(svc.GetUomList(), "uom_name", name)["uom_id"]);
-        }
-
-        private ProductMaster NewProduct()
-        {
-            var pm = new ProductMaster
-            {
-                ProductCode = TestData.Code("P"), ProductName = "Produk", Description = "Deskripsi",
-                ProductTypeCode = NewType(), UomId = NewUom(), Price = 15000, PriceGrosir = 14000,
-                PriceRetail = 15500, HppUnit = 10000, StokMin = 2
-            };
-            Assert.Equal("", svc.ProductMasterAddUpdate(pm));
-            pm.ProductId = int.Parse(Row(svc.ProductMasterList(), "product_sku", pm.ProductCode)["product_id"].ToString());
-            return pm;
-        }
-
-        private ProductMaster NewProductWithStock(int qty)
-        {
-            ProductMaster pm = NewProduct();
-            pm.QtyAwal = qty;
-            pm.HppUnit = 9000;
-            Assert.Equal("", svc.ProductStokInitAdd(pm));
-            return pm;
         }
 
         [Fact]
@@ -86,7 +60,7 @@ namespace ERPService.Tests
         [Fact]
         public void ProductMaster_AddUpdateHppRealDelete()
         {
-            ProductMaster pm = NewProduct();
+            ProductMaster pm = NewProduct(10000);
             DataRow r = Row(svc.ProductMasterList(), "product_id", pm.ProductId);
             Assert.Equal("Deskripsi", r["product_desc"]);
             Assert.Equal(pm.UomId, Convert.ToInt32(r["uom_id"]));
@@ -111,7 +85,7 @@ namespace ERPService.Tests
         [Fact]
         public void FindProduct_ByCodeAndBarcode()
         {
-            ProductMaster pm = NewProduct();
+            ProductMaster pm = NewProduct(10000);
             DataRow r = svc.FindProductByCode(pm.ProductCode).Rows[0];
             Assert.Equal(pm.ProductId, Convert.ToInt32(r["product_id"]));
             Assert.Equal(15000m, Num(r, "product_price"));
@@ -128,7 +102,7 @@ namespace ERPService.Tests
         [Fact]
         public void OpeningStock_IsWrittenAndReadBack()
         {
-            ProductMaster pm = NewProductWithStock(12);
+            ProductMaster pm = NewProduct(9000, 12);
             DataRow r = svc.GetStokByProductId(pm.ProductId).Rows[0];
             Assert.Equal(12m, Num(r, "qty_awal"));
             Assert.Equal(12m, Num(r, "qty_on_hand"));
@@ -143,7 +117,7 @@ namespace ERPService.Tests
         [Fact]
         public void SellingPrices_ListAndSave()
         {
-            ProductMaster pm = NewProduct();
+            ProductMaster pm = NewProduct(10000);
             Assert.Equal("", svc.ProductPriceLevelAdd(new ProductPrice { ProductId = pm.ProductId, QtyLevel = 10, Price = 15000, Diskon = 1000 }));
             DataRow r = Row(svc.ProductPriceList(), "product_id", pm.ProductId);
             Assert.Equal(0m, Num(r, "last_cost"));
@@ -158,7 +132,7 @@ namespace ERPService.Tests
         [Fact]
         public void PriceLevels_AddReadDiscountDelete()
         {
-            ProductMaster pm = NewProduct();
+            ProductMaster pm = NewProduct(10000);
             Assert.Equal("", svc.ProductPriceLevelAdd(new ProductPrice { ProductId = pm.ProductId, QtyLevel = 10, Price = 15000, Diskon = 500 }));
             Assert.Equal("", svc.ProductPriceLevelAdd(new ProductPrice { ProductId = pm.ProductId, QtyLevel = 50, Price = 15000, Diskon = 1500 }));
             Assert.NotEqual("", svc.ProductPriceLevelAdd(new ProductPrice { ProductId = pm.ProductId, QtyLevel = 50, Price = 15000, Diskon = 100 }));
@@ -178,7 +152,7 @@ namespace ERPService.Tests
         [Fact]
         public void Conversions_AddUpdateEnd()
         {
-            ProductMaster from = NewProduct(), to = NewProduct();
+            ProductMaster from = NewProduct(10000), to = NewProduct(10000);
             var pc = new ProductConversi { FromProductId = from.ProductId, ToProductId = to.ProductId, QtyConvert = 12, IsNew = true };
             Assert.Equal("", svc.ProductKonversiAddUpdate(pc));
             Assert.NotEqual("", svc.ProductKonversiAddUpdate(pc));
@@ -198,7 +172,7 @@ namespace ERPService.Tests
         [Fact]
         public void ProductTypeInUse_IsRefused()
         {
-            ProductMaster pm = NewProduct();
+            ProductMaster pm = NewProduct(10000);
             Assert.Equal("Tipe Produk tidak bisa dihapus !", svc.ProductTypeDelete(pm.ProductTypeCode));
             Assert.NotNull(Row(svc.ProductTypeList(), "product_type_code", pm.ProductTypeCode));
         }
@@ -206,7 +180,7 @@ namespace ERPService.Tests
         [Fact]
         public void UnitInUse_IsRefused()
         {
-            ProductMaster pm = NewProduct();
+            ProductMaster pm = NewProduct(10000);
             Assert.NotEqual("", svc.SatuanBarangDelete(pm.UomId.ToString()));
             Assert.NotNull(Row(svc.GetUomList(), "uom_id", pm.UomId));
         }
@@ -214,22 +188,22 @@ namespace ERPService.Tests
         [Fact]
         public void DuplicateSku_IsRefusedAndRolledBack()
         {
-            ProductMaster pm = NewProduct();
+            ProductMaster pm = NewProduct(10000);
             var dup = new ProductMaster { ProductCode = pm.ProductCode, ProductName = "Lain", ProductTypeCode = pm.ProductTypeCode, UomId = pm.UomId };
             Assert.NotEqual("", svc.ProductMasterAddUpdate(dup));
-            ProductMaster other = NewProduct();
+            ProductMaster other = NewProduct(10000);
             other.ProductCode = pm.ProductCode;
             Assert.NotEqual("", svc.ProductMasterAddUpdate(other));
 
             DataTable list = svc.ProductMasterList();
-            Assert.Equal("Produk", Row(list, "product_sku", pm.ProductCode)["product_name"]);
+            Assert.Equal(pm.ProductName, Row(list, "product_sku", pm.ProductCode)["product_name"]);
             Assert.NotNull(Row(list, "product_id", other.ProductId));
         }
 
         [Fact]
         public void Stock_MayNotGoBelowZero()
         {
-            ProductMaster pm = NewProductWithStock(3);
+            ProductMaster pm = NewProduct(9000, 3);
             string msg = new InventoryService().MutasiBarangAdd(new MutasiBarang
             { ProductId = pm.ProductId, FromGudangCode = "GST", ToGudangCode = "C1", QtyMutasi = 5, CreateBy = 1 });
             Assert.Contains("tidak mencukupi", msg);

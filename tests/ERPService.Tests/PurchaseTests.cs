@@ -6,18 +6,13 @@ using ERPService.Entity;
 using ERPService.Service;
 using ERPService.Utils;
 using Xunit;
+using static ERPService.Tests.TestData;
 
 namespace ERPService.Tests
 {
     public class PurchaseTests
     {
         private readonly PurchaseService svc = new PurchaseService();
-        private static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
-
-        private static DataRow Row(DataTable t, string col, object val)
-        {
-            return t.Rows.Cast<DataRow>().SingleOrDefault(r => r[col].ToString() == val.ToString());
-        }
 
         // Builds a service against the online database, as a client pointed there would.
         private static T Online<T>(Func<T> make)
@@ -26,28 +21,6 @@ namespace ERPService.Tests
             Environment.SetEnvironmentVariable("ERP_DB", AppFactory.GetDbCnnString_Online());
             try { return make(); }
             finally { Environment.SetEnvironmentVariable("ERP_DB", local); }
-        }
-
-        private static int NewSupplier(CustomerService cs)
-        {
-            var s = new Supplier { Name = TestData.Code("SUP"), Address = "Jl. Pasar 1" };
-            Assert.Equal("", cs.SupplierAddUpdate(s));
-            return Convert.ToInt32(Row(cs.SupplierList(), "supplier_code", s.SupplierCode)["supplier_id"]);
-        }
-
-        private static ProductMaster NewProduct(ProductService ps)
-        {
-            string type = TestData.Code("T"), uom = TestData.Code("U");
-            ps.ProductTypeAddUpdate(new ProductType { Kode = type, Deskripsi = "Jenis" });
-            Assert.Equal("", ps.SatuanBarangAddOrUpdate("", uom, true));
-            var pm = new ProductMaster
-            {
-                ProductCode = TestData.Code("P"), ProductName = "Barang " + type, ProductTypeCode = type,
-                UomId = Convert.ToInt32(Row(ps.GetUomList(), "uom_name", uom)["uom_id"]), Price = 4000, HppUnit = 2000
-            };
-            Assert.Equal("", ps.ProductMasterAddUpdate(pm));
-            pm.ProductId = Convert.ToInt32(Row(ps.ProductMasterList(), "product_sku", pm.ProductCode)["product_id"]);
-            return pm;
         }
 
         private static PurchaseMaster Order(int supplierId, int productId, int qty, decimal cost, decimal kurir = 0)
@@ -77,8 +50,8 @@ namespace ERPService.Tests
         // A supplier, a product and a purchase of 10 at 2500 into C1.
         private (int sup, ProductMaster pm, PurchaseMaster pc) Bought(decimal kurir = 0)
         {
-            int sup = NewSupplier(new CustomerService());
-            ProductMaster pm = NewProduct(new ProductService());
+            int sup = NewSupplier();
+            ProductMaster pm = NewProduct(2000);
             PurchaseMaster pc = Order(sup, pm.ProductId, 10, 2500, kurir);
             Assert.Equal("", svc.PurchaseAddUpdate(pc).RetMsg);
             return (sup, pm, pc);
@@ -116,7 +89,7 @@ namespace ERPService.Tests
         public void B2_CopyToOnline_StockInThere()
         {
             int sup = NewSupplier(Online(() => new CustomerService()));
-            ProductMaster pm = NewProduct(Online(() => new ProductService()));
+            ProductMaster pm = NewProduct(2000, 0, Online(() => new ProductService()));
             var sale = new List<SaleItems> { new SaleItems { ProductCode = pm.ProductCode.ToLower(), ProductName = pm.ProductName.Substring(0, 6) } };
             Assert.Equal("", svc.IsExistProductInOnline(sale));
 
@@ -130,8 +103,8 @@ namespace ERPService.Tests
         [Fact]
         public void B2_ProductMissingOnline_Refused()
         {
-            ProductMaster on = NewProduct(Online(() => new ProductService()));
-            ProductMaster pm = NewProduct(new ProductService());
+            ProductMaster on = NewProduct(2000, 0, Online(() => new ProductService()));
+            ProductMaster pm = NewProduct(2000);
             var found = new SaleItems { ProductCode = on.ProductCode, ProductName = on.ProductName };
             var missing = new SaleItems { ProductCode = pm.ProductCode, ProductName = pm.ProductName };
             Assert.Contains(pm.ProductCode, svc.IsExistProductInOnline(new List<SaleItems> { found, missing }));
@@ -165,7 +138,7 @@ namespace ERPService.Tests
         public void B4_SupplierChange_WithAuditEntry()
         {
             var (sup, pm, pc) = Bought();
-            int to = NewSupplier(new CustomerService());
+            int to = NewSupplier();
             string note = TestData.Code("AUD");
             var spc = new SupplierChangePurchase { trx_id = pc.PurchaseId, from_supplier_id = sup, to_supplier_id = to, reason = note };
             Assert.Equal("", svc.SupplierChangeTrans(new AuditLog { LogTypeCode = "SUPPLIER_CHANGE", ContentLog = note }, spc));

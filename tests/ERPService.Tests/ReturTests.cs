@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using ERPService.Entity;
 using ERPService.Service;
 using Xunit;
+using static ERPService.Tests.TestData;
 
 namespace ERPService.Tests
 {
@@ -10,19 +11,6 @@ namespace ERPService.Tests
     {
         readonly ReturService rs = new ReturService();
         readonly ProductService ps = new ProductService();
-        readonly CustomerService cs = new CustomerService();
-        static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
-
-        int NewProduct()
-        {
-            string code = TestData.Code("RT");
-            ps.ProductTypeAddUpdate(new ProductType { Kode = code, Deskripsi = code });
-            Assert.Equal("", ps.SatuanBarangAddOrUpdate("", code, true));
-            int uom = Convert.ToInt32(ps.GetUomList().Select("uom_name = '" + code + "'")[0]["uom_id"]);
-            Assert.Equal("", ps.ProductMasterAddUpdate(new ProductMaster { ProductCode = code, ProductName = code,
-                ProductTypeCode = code, Price = 20, HppUnit = 5, UomId = uom }));
-            return Convert.ToInt32(ps.FindProductByCode(code).Rows[0]["product_id"]);
-        }
 
         static TransMutasi Mut(int pid, int qty, string io, string type) => new TransMutasi { ProductId = pid,
             Qty = qty, IOFlag = io, TransTypeCode = type, GudangCode = "GST", TransDate = Today,
@@ -30,10 +18,8 @@ namespace ERPService.Tests
 
         PurchaseMaster Purchase(int pid, int qty)
         {
-            var sup = new Supplier { Name = TestData.Code("RS") };
-            cs.SupplierAddUpdate(sup);
             var pm = new PurchaseMaster { PurchaseDate = Today, TotalItemsCost = 5 * qty,
-                SupplierId = Convert.ToInt32(cs.SupplierList().Select("supplier_name = '" + sup.Name + "'")[0]["supplier_id"]),
+                SupplierId = NewSupplier(),
                 ItemList = new List<TransMutasi> { Mut(pid, qty, "I", "BELI") } };
             Assert.Equal("", new PurchaseService().PurchaseAddUpdate(pm).RetMsg);
             return pm;
@@ -41,9 +27,7 @@ namespace ERPService.Tests
 
         SaleMaster Sale(int pid, int qty)
         {
-            var cust = new Customer { Name = TestData.Code("RC") };
-            Assert.Equal("", cs.CustomerAddOrUpdate(cust));
-            var sale = new SaleMaster { CustomerId = cs.GetCustomerByCustCode(cust.CustomerCode).CustomerId,
+            var sale = new SaleMaster { CustomerId = NewCustomer(),
                 SaleDate = Today, StatusTypeCode = "KREDIT", DueDate = Today, TotalPrice = 20 * qty, Remarks = "",
                 Items = new List<SaleItems> { new SaleItems { ProductId = pid, Qty = qty, UnitPrice = 20, UnitHpp = 5,
                     TotalPrice = 20 * qty, TotalHpp = 5 * qty } } };
@@ -62,7 +46,7 @@ namespace ERPService.Tests
         [Fact]
         public void R1_SaleReturn_BringsGoodsBackAndLowersInvoice()
         {
-            int pid = NewProduct();
+            int pid = NewProduct(5).ProductId;
             Purchase(pid, 10);
             var sale = Sale(pid, 4);
             var fk = rs.FakturDataFindByNo(sale.SaleCode, "JUAL").Rows[0];
@@ -81,7 +65,7 @@ namespace ERPService.Tests
         [Fact]
         public void R1_PurchaseReturn_SendsGoodsOut()
         {
-            int pid = NewProduct();
+            int pid = NewProduct(5).ProductId;
             var pm = Purchase(pid, 10);
             Assert.Equal(pm.PurchaseId, Convert.ToInt64(rs.FakturDataFindByNo(pm.PurchaseNo, "BELI").Rows[0]["faktur_id"]));
             var r = Retur("BELI", pm.PurchaseId, 0, pid, 4, "O", "RTBL");
@@ -94,7 +78,7 @@ namespace ERPService.Tests
 
         ReturChange PostedReturn(out int pid, out SaleMaster sale)
         {
-            pid = NewProduct();
+            pid = NewProduct(5).ProductId;
             Purchase(pid, 10);
             sale = Sale(pid, 4);
             var r = Retur("JUAL", sale.SaleId, sale.InvoiceId, pid, 3, "I", "RTJL");
@@ -119,7 +103,7 @@ namespace ERPService.Tests
         [Fact]
         public void ReturnOfMoreThanSold_IsRefusedAndRolledBack()
         {
-            int pid = NewProduct();
+            int pid = NewProduct(5).ProductId;
             Purchase(pid, 10);
             var sale = Sale(pid, 4);
             Assert.ThrowsAny<Exception>(() => rs.ReturBarangUpdate(Retur("JUAL", sale.SaleId, sale.InvoiceId, pid, 5, "I", "RTJL")));

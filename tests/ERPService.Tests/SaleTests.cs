@@ -5,6 +5,7 @@ using System.Linq;
 using ERPService.Entity;
 using ERPService.Service;
 using Xunit;
+using static ERPService.Tests.TestData;
 
 namespace ERPService.Tests
 {
@@ -13,33 +14,6 @@ namespace ERPService.Tests
         private readonly SaleService svc = new SaleService();
         private readonly ProductService prd = new ProductService();
         private readonly CustomerService cus = new CustomerService();
-        private static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
-
-        private int NewCustomer()
-        {
-            var c = new Customer { Name = TestData.Code("CS"), Address = "Jl. Kenanga 2" };
-            Assert.Equal("", cus.CustomerAddOrUpdate(c));
-            return cus.GetCustomerByCustCode(c.CustomerCode).CustomerId;
-        }
-
-        // A product whose cost (hpp) is 10000, with qty in stock at GST.
-        private int NewProduct(int qty)
-        {
-            string type = TestData.Code("T"), uom = TestData.Code("U");
-            prd.ProductTypeAddUpdate(new ProductType { Kode = type, Deskripsi = type });
-            Assert.Equal("", prd.SatuanBarangAddOrUpdate("", uom, true));
-            var pm = new ProductMaster
-            {
-                ProductCode = TestData.Code("P"), ProductName = "Barang", ProductTypeCode = type, HppUnit = 10000,
-                UomId = Convert.ToInt32(prd.GetUomList().Rows.Cast<DataRow>().Single(r => r["uom_name"].ToString() == uom)["uom_id"])
-            };
-            Assert.Equal("", prd.ProductMasterAddUpdate(pm));
-            pm.ProductId = Convert.ToInt32(prd.ProductMasterList().Rows.Cast<DataRow>()
-                .Single(r => r["product_sku"].ToString() == pm.ProductCode)["product_id"]);
-            pm.QtyAwal = qty;
-            Assert.Equal("", prd.ProductStokInitAdd(pm));
-            return pm.ProductId;
-        }
 
         private decimal Stock(int productId)
         {
@@ -67,7 +41,7 @@ namespace ERPService.Tests
         [Fact]
         public void S1_SaleTakesStockAndMakesInvoice()
         {
-            int p = NewProduct(10);
+            int p = NewProduct(10000, 10).ProductId;
             var sale = NewSale(NewCustomer(), Line(p, 4, 15000));
             sale.Discount = 5000;
             sale.ChargeAmount = 2000;
@@ -85,7 +59,7 @@ namespace ERPService.Tests
         [Fact]
         public void S2_BrowseSalesAndInvoices()
         {
-            int p = NewProduct(10), cust = NewCustomer();
+            int p = NewProduct(10000, 10).ProductId, cust = NewCustomer();
             var open = Sell(NewSale(cust, Line(p, 2, 15000)));
             var paid = NewSale(cust, Line(p, 1, 15000));
             paid.Discount = 15000;
@@ -105,7 +79,7 @@ namespace ERPService.Tests
         [Fact]
         public void S3_ShipSale()
         {
-            var sale = Sell(NewSale(NewCustomer(), Line(NewProduct(5), 1, 15000)));
+            var sale = Sell(NewSale(NewCustomer(), Line(NewProduct(10000, 5).ProductId, 1, 15000)));
             var sp = new Shipment { SaleId = sale.SaleId, InvoiceId = sale.InvoiceId, TrackNo = "", ShipmentDate = Today,
                                     DriverName = "Andi", VehicleNopol = "B 1234 CD", CreateBy = 1 };
             Assert.Equal("", svc.ShipmentAddUpdate(sp).RetMsg);
@@ -125,7 +99,7 @@ namespace ERPService.Tests
         [Fact]
         public void S4_SecondPrintRaisesPrintCount()
         {
-            var sale = Sell(NewSale(NewCustomer(), Line(NewProduct(5), 1, 15000)));
+            var sale = Sell(NewSale(NewCustomer(), Line(NewProduct(10000, 5).ProductId, 1, 15000)));
             Assert.Equal(0, svc.InvoiceGetPrintCount(sale.InvoiceId));
             var log = new InvoicePrintLog { InvoiceId = sale.InvoiceId, PrintBy = 1, Remarks = "cetak" };
             Assert.Equal(1, svc.InvoicePrintLogAdd(log));
@@ -150,7 +124,7 @@ namespace ERPService.Tests
         [Fact]
         public void S6_ReviseLines()
         {
-            int a = NewProduct(10), b = NewProduct(10);
+            int a = NewProduct(10000, 10).ProductId, b = NewProduct(10000, 10).ProductId;
             var sale = Sell(NewSale(NewCustomer(), Line(a, 4, 15000)));
             long lineA = (long)svc.SaleDetailById(sale.SaleId).Rows[0]["sale_product_id"];
             var chg = new SaleItemChange { SaleId = sale.SaleId, InvoiceId = sale.InvoiceId, ProductId = b, Qty = 2,
@@ -175,7 +149,7 @@ namespace ERPService.Tests
             string name = TestData.Code("SM");
             cus.SalesmanAddUpdate(new Salesman { Name = name });
             int smId = cus.SalesmanList().Rows.Cast<DataRow>().Single(r => r["salesman_name"].ToString() == name).Field<int>("salesman_id");
-            var sale = Sell(NewSale(NewCustomer(), Line(NewProduct(5), 2, 15000)));
+            var sale = Sell(NewSale(NewCustomer(), Line(NewProduct(10000, 5).ProductId, 2, 15000)));
             int other = NewCustomer();
 
             sale.SalesmanId = smId;
@@ -195,7 +169,7 @@ namespace ERPService.Tests
         [Fact]
         public void S8_SaleReturnOldPath()
         {
-            int p = NewProduct(10);
+            int p = NewProduct(10000, 10).ProductId;
             var sale = Sell(NewSale(NewCustomer(), Line(p, 4, 15000)));
             var ret = new SaleMaster { SaleId = sale.SaleId, InvoiceId = sale.InvoiceId, SaleDate = Today, TotalPrice = 15000,
                                        IsTunai = true, Remarks = "rusak", Items = new List<SaleItems> { Line(p, 1, 15000) } };
@@ -214,7 +188,7 @@ namespace ERPService.Tests
         [Fact]
         public void SaleOverStockIsRefusedAndRolledBack()
         {
-            int q = NewProduct(5), p = NewProduct(3), cust = NewCustomer();
+            int q = NewProduct(10000, 5).ProductId, p = NewProduct(10000, 3).ProductId, cust = NewCustomer();
             Assert.NotEqual("", svc.SaleMasterAdd(NewSale(cust, Line(q, 2, 15000), Line(p, 5, 15000))).RetMsg);
             Assert.Equal((5m, 3m), (Stock(q), Stock(p)));
             Assert.Empty(svc.SaleListByRangeDate(" AND sls.customer_id = " + cust).Rows);
