@@ -5,6 +5,9 @@ CREATE TABLE roles (
     role_name text NOT NULL
 );
 
+-- The first role, so that a fresh install can create its first user through the services.
+INSERT INTO roles (role_name) VALUES ('Administrator');
+
 CREATE TABLE user_login (
     id          serial PRIMARY KEY,
     login       text NOT NULL,

@@ -105,14 +105,14 @@ CREATE TABLE product_stok_price (
     create_at        timestamp NOT NULL DEFAULT now()
 );
 
--- discount is the percentage of product_price, discount_price the amount per unit.
+-- discount_price is the amount per unit; discount, its percentage of product_price, follows both.
 CREATE TABLE product_price_level (
     id                  bigserial PRIMARY KEY,
     product_id          integer NOT NULL REFERENCES ms_product(product_id),
     price_date          timestamp NOT NULL DEFAULT now(),
     qty_level           integer NOT NULL,
     product_price       numeric(18,2) NOT NULL,
-    discount            numeric(18,2) NOT NULL DEFAULT 0,
+    discount            numeric(18,2) GENERATED ALWAYS AS (round(discount_price * 100 / NULLIF(product_price, 0), 2)) STORED,
     discount_price      numeric(18,2) NOT NULL DEFAULT 0,
     product_price_final numeric(18,2) NOT NULL,
     UNIQUE (product_id, qty_level)
@@ -130,7 +130,7 @@ CREATE TABLE product_conversi (
 CREATE UNIQUE INDEX product_conversi_active ON product_conversi (from_product_id, to_product_id) WHERE thru_date IS NULL;
 
 -- Stock change of a product in a warehouse by a signed qty; '' or the refusal.
-CREATE FUNCTION sp_inventory_item_update(p_product_id integer, p_gudang_code text, p_qty integer)
+CREATE FUNCTION sp_inventory_item_update(p_product_id integer, p_gudang_code text, p_qty numeric)
 RETURNS text AS $$
 BEGIN
     IF NOT EXISTS (SELECT 1 FROM ms_product WHERE product_id = p_product_id) THEN
@@ -277,8 +277,8 @@ BEGIN
     IF EXISTS (SELECT 1 FROM product_price_level WHERE product_id = p_product_id AND qty_level = p_qty_level) THEN
         RETURN 'Level harga untuk qty ' || p_qty_level || ' sudah ada !';
     END IF;
-    INSERT INTO product_price_level (product_id, qty_level, product_price, discount, discount_price, product_price_final)
-    VALUES (p_product_id, p_qty_level, p_price, round(p_diskon * 100 / p_price, 2), p_diskon, p_price_final);
+    INSERT INTO product_price_level (product_id, qty_level, product_price, discount_price, product_price_final)
+    VALUES (p_product_id, p_qty_level, p_price, p_diskon, p_price_final);
     RETURN '';
 END $$ LANGUAGE plpgsql;
 

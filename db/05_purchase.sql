@@ -82,40 +82,32 @@ CREATE TABLE invoice (
 CREATE INDEX invoice_sale_id ON invoice(sale_id);
 CREATE INDEX invoice_purchase_id ON invoice(purchase_id);
 
--- Latest running unit cost of a product in the stock-price ledger (NULL when it has none).
-CREATE FUNCTION purchase_last_saldo(p_product_id integer) RETURNS numeric AS $$
-BEGIN
-    RETURN (SELECT unit_price_saldo FROM product_stok_price WHERE product_id = p_product_id
-            ORDER BY product_price_id DESC LIMIT 1);
-END;
-$$ LANGUAGE plpgsql;
-
--- One ledger entry; the type (PCS, PCR, SLS, SLR) gives its direction. The running cost is kept.
+-- One ledger entry; the type (PCS, PCR, SLS, SLR) gives its direction. unit_price_saldo is the entry's own unit price.
 CREATE FUNCTION proc_product_stok_price_add(p_product_id integer, p_qty numeric, p_unit_price numeric,
         p_trans_type text) RETURNS text AS $$
 BEGIN
     INSERT INTO product_stok_price (product_id, trans_type, qty, unit_price, unit_price_saldo)
     VALUES (p_product_id, p_trans_type, p_qty, p_unit_price,
-            COALESCE(purchase_last_saldo(p_product_id), p_unit_price));
+            p_unit_price);
     RETURN '';
 END;
 $$ LANGUAGE plpgsql;
 
--- A line correction in the ledger: 'O' takes the old purchase out, 'I' puts the new one in.
+-- A line correction in the ledger: 'O' takes the old purchase out, 'I' puts the new one in; unit_price_saldo
+-- is the entry's own unit cost.
 CREATE FUNCTION proc_product_stok_price_koreksi(p_product_id integer, p_qty numeric, p_unit_cost numeric,
         p_total numeric, p_flag text) RETURNS text AS $$
 BEGIN
     INSERT INTO product_stok_price (product_id, trans_type, qty, unit_price, unit_price_saldo)
-    VALUES (p_product_id, 'PCS', CASE WHEN p_flag = 'I' THEN p_qty ELSE -p_qty END, p_unit_cost,
-            CASE WHEN p_flag = 'I' THEN p_unit_cost ELSE COALESCE(purchase_last_saldo(p_product_id), p_unit_cost) END);
+    VALUES (p_product_id, 'PCS', CASE WHEN p_flag = 'I' THEN p_qty ELSE -p_qty END, p_unit_cost, p_unit_cost);
     RETURN '';
 END;
 $$ LANGUAGE plpgsql;
 
--- The older stock call: adds a signed qty to product_inventory at a warehouse; the DAO drops the result.
+-- The older stock call: adds a signed qty, kept numeric, to product_inventory at a warehouse; the DAO drops the result.
 CREATE FUNCTION proc_inventory_item_addupdate(p_product_id integer, p_location text, p_qty numeric) RETURNS text AS $$
 DECLARE
-    v_msg text := sp_inventory_item_update(p_product_id, p_location, p_qty::integer);
+    v_msg text := sp_inventory_item_update(p_product_id, p_location, p_qty);
 BEGIN
     IF COALESCE(v_msg, '') <> '' THEN
         RAISE EXCEPTION '%', v_msg;
@@ -288,10 +280,14 @@ BEGIN
 END;
 $$ LANGUAGE plpgsql;
 
--- Sets a purchase return against the invoice: total_retur up, balance down. The amount must be covered by
--- the purchase's returns not yet applied (the DAO flags the return only afterwards), so applying twice is refused.
-CREATE FUNCTION proc_invoice_return_purchase(p_invoice_id bigint, p_amount numeric) RETURNS text AS $$
+-- Sets a purchase return against the invoice: total_retur up, balance down. A return already applied
+-- (is_apply_invoice 'Y') is refused; the amount must be covered by the purchase's returns not yet applied.
+CREATE FUNCTION proc_invoice_return_purchase(p_invoice_id bigint, p_amount numeric, p_purchase_return_id bigint)
+RETURNS text AS $$
 BEGIN
+    IF EXISTS (SELECT 1 FROM purchase_return WHERE purchase_return_id = p_purchase_return_id AND is_apply_invoice = 'Y') THEN
+        RETURN 'Retur sudah dipotong ke invoice !';
+    END IF;
     IF p_amount > (SELECT COALESCE(sum(pr.amount), 0) FROM purchase_return pr JOIN invoice i ON i.purchase_id = pr.purchase_id
                    WHERE i.invoice_id = p_invoice_id AND pr.is_apply_invoice IS NULL) THEN
         RETURN 'Retur sudah dipotong ke invoice atau nilainya melebihi retur !';

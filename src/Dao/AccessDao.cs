@@ -28,6 +28,7 @@ namespace ERPService.Dao
                             where
 	                            un.login = @1
                             AND un.pwd = @2
+                            AND un.remove_date IS NULL
                         ";
 
             UserLogin auth = new UserLogin();

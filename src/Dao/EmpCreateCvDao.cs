@@ -90,6 +90,7 @@ namespace ERPService.Dao
                                    ,bj.periode_jpn AS periode_belajar_japan
                                    ,ba.boolean_desc_japan AS is_pergi_luar_negeri
                                    ,rkk.merokok_desc_japan AS merokok_jpn
+                                   ,smr.no_passport
                               FROM emp_person emp 
                               INNER JOIN emp_summary smr ON emp.emp_id = smr.emp_id
                               INNER JOIN emp_address addr ON emp.emp_id = addr.emp_id
@@ -141,6 +142,7 @@ namespace ERPService.Dao
                     itm.lamaBelajarJapan = dt.Rows[0]["lama_belajar_jpn"].ToString();
                     itm.periodeBelajarJapan = dt.Rows[0]["periode_belajar_japan"].ToString();
                     itm.isPernahKeLuarNegeri = dt.Rows[0]["is_pergi_luar_negeri"].ToString();
+                    itm.noPassport = dt.Rows[0]["no_passport"].ToString();
                 }
 
             }
@@ -295,10 +297,11 @@ namespace ERPService.Dao
                             LEFT JOIN ms_pendidikan pdk ON smr.pddk_id = pdk.pddk_id
                             WHERE	
                                 emp.cancel_date IS NULL
+                            AND emp.create_date::date BETWEEN @1 AND @2
                             {0}
                             ORDER BY emp.create_date
                             ";
-                return db.execSQL(string.Format(SQL, filter));
+                return db.execSQL(string.Format(SQL, filter), awal, akhir);
             }
             catch (Exception exc)
             {

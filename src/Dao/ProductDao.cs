@@ -470,7 +470,7 @@ namespace ERPService.Dao
         #region Product Price
         public DataTable ProductPriceList()
         {
-            // LAST_COST picks the newest 'PCR' entry per product by highest product_price_id.
+            // LAST_COST picks the newest purchase ('PCS') entry per product by highest product_price_id.
             SQL = @"
                             WITH LAST_ID AS
                             (
@@ -479,7 +479,7 @@ namespace ERPService.Dao
 		                            ,MAX(ps.product_price_id) AS last_id
 	                            FROM product_stok_price  ps
 	                            WHERE
-		                            ps.trans_type = 'PCR'
+		                            ps.trans_type = 'PCS'
 	                            GROUP BY ps.product_id
                             )
 

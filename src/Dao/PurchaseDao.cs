@@ -210,9 +210,9 @@ namespace ERPService.Dao
                         d.Qty,
                         d.UnitCost)
                         );
-                    // RetMsg is reassigned on every item, so the check below only sees the message
-                    // from the last item. The loop continues past a failing item.
+                    // The first refused item stops the loop, and its message is returned.
                     RV.RetMsg = InventoryItemUpdateAdd(d);
+                    if (RV.RetMsg != string.Empty) break;
                 }
 
                 if (RV.RetMsg != string.Empty)
@@ -278,6 +278,7 @@ namespace ERPService.Dao
                         d.UnitCost)
                         );
                     RV.RetMsg = InventoryItemUpdateAdd_MutasiOnline(d);
+                    if (RV.RetMsg != string.Empty) break;
                 }
 
                 if (RV.RetMsg != string.Empty)
@@ -808,7 +809,8 @@ namespace ERPService.Dao
                 retVal = db.execScalar(
                     "proc_invoice_return_purchase",
                     prt.InvoiceId,
-                    prt.Amount).ToString();
+                    prt.Amount,
+                    prt.PurchaseReturnId).ToString();
 
                 // A non-empty message means the invoice was not reduced, so the return is left
                 // unflagged.

@@ -34,7 +34,7 @@ namespace ERPService.Tests
         [Fact]
         public void LogIn_ManageUsers_AndWrongPassword()
         {
-            int roleId = NewRole();
+            int roleId = acc.GetRoleList().AsEnumerable().First(r => r.Field<int>("id") > 0).Field<int>("id");
             string login = TestData.Code("U");
             Assert.Equal("", acc.UserAddUpdate(new UserLogin { Login = login, Password = "pw", FullName = "Test", RoleId = roleId, IsActive = "Y" }));
             Assert.NotEqual("", acc.UserAddUpdate(new UserLogin { Login = login, Password = "x", FullName = "Twin", RoleId = roleId, IsActive = "Y" }));
@@ -53,6 +53,7 @@ namespace ERPService.Tests
 
             acc.RemoveUser(user.Id);
             Assert.DoesNotContain(acc.GetUserLoginList().AsEnumerable(), r => r["login"].ToString() == login.ToLower());
+            Assert.Equal(0, acc.AuthUser(login, "pw").Id);
         }
 
         [Fact]

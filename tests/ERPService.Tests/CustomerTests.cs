@@ -4,6 +4,7 @@ using System.Linq;
 using ERPService.Entity;
 using ERPService.Service;
 using Xunit;
+using static ERPService.Tests.TestData;
 
 namespace ERPService.Tests
 {
@@ -11,11 +12,6 @@ namespace ERPService.Tests
     {
         private readonly CustomerService svc = new CustomerService();
         private readonly CounterService ctr = new CounterService();
-
-        private static DataRow Find(DataTable dt, string col, object val)
-        {
-            return dt.Rows.Cast<DataRow>().FirstOrDefault(r => r[col].Equals(val));
-        }
 
         private Customer NewCustomer()
         {
@@ -42,7 +38,7 @@ namespace ERPService.Tests
             DataRow d = svc.CustomerDetailById(c.CustomerId).Rows[0];
             Assert.Equal((c.Name, next.ToString("000000"), "b@toko.id"),
                 ((string)d["customer_name"], d["customer_code"].ToString(), (string)d["email"]));
-            Assert.Equal("Budi", Find(svc.CustomerList(), "customer_id", c.CustomerId)["customer_person_name"]);
+            Assert.Equal("Budi", Row(svc.CustomerList(), "customer_id", c.CustomerId)["customer_person_name"]);
         }
 
         [Fact]
@@ -53,17 +49,17 @@ namespace ERPService.Tests
             Assert.Equal("", svc.SupplierAddUpdate(s));
             Assert.Equal(next.ToString("000000"), s.SupplierCode);
 
-            DataRow r = Find(svc.SupplierList(), "supplier_code", s.SupplierCode);
+            DataRow r = Row(svc.SupplierList(), "supplier_code", s.SupplierCode);
             Assert.Equal((s.Name, "s@sup.id", "0822"),
                 ((string)r["supplier_name"], (string)r["supplier_email"], (string)r["supplier_phone"]));
 
             s.SupplierId = (int)r["supplier_id"];
             s.Name += "X";
             Assert.Equal("", svc.SupplierAddUpdate(s));
-            Assert.Equal(s.Name, Find(svc.SupplierList(), "supplier_id", s.SupplierId)["supplier_name"]);
+            Assert.Equal(s.Name, Row(svc.SupplierList(), "supplier_id", s.SupplierId)["supplier_name"]);
 
             Assert.Equal("", svc.SupplierDelete(s.SupplierId));
-            Assert.Null(Find(svc.SupplierList(), "supplier_id", s.SupplierId));
+            Assert.Null(Row(svc.SupplierList(), "supplier_id", s.SupplierId));
             Assert.NotEqual("", svc.SupplierDelete(s.SupplierId));
         }
 
@@ -72,16 +68,16 @@ namespace ERPService.Tests
         {
             var m = new Salesman { Name = TestData.Code("SM"), NoHp = "0833", Address = "Jl. Kenanga", Email = "m@sales.id" };
             Assert.Equal("", svc.SalesmanAddUpdate(m));
-            DataRow r = Find(svc.SalesmanList(), "salesman_name", m.Name);
+            DataRow r = Row(svc.SalesmanList(), "salesman_name", m.Name);
             Assert.Equal(("0833", "m@sales.id"), ((string)r["no_hp"], (string)r["email"]));
 
             m.SalesmanId = (int)r["salesman_id"];
             m.Name += "X";
             Assert.Equal("", svc.SalesmanAddUpdate(m));
-            Assert.Equal(m.Name, Find(svc.SalesmanList(), "salesman_id", m.SalesmanId)["salesman_name"]);
+            Assert.Equal(m.Name, Row(svc.SalesmanList(), "salesman_id", m.SalesmanId)["salesman_name"]);
 
             svc.SalesmanDelete(m.SalesmanId);
-            Assert.Null(Find(svc.SalesmanList(), "salesman_id", m.SalesmanId));
+            Assert.Null(Row(svc.SalesmanList(), "salesman_id", m.SalesmanId));
 
             m.Name = " ";
             Assert.ThrowsAny<Exception>(() => svc.SalesmanAddUpdate(m));
@@ -104,7 +100,7 @@ namespace ERPService.Tests
         {
             var c = NewCustomer();
             Assert.Equal("", svc.CustomerDelete(c.CustomerId));
-            Assert.Null(Find(svc.CustomerList(), "customer_id", c.CustomerId));
+            Assert.Null(Row(svc.CustomerList(), "customer_id", c.CustomerId));
             Assert.Equal(c.Name, svc.CustomerDetailById(c.CustomerId).Rows[0]["customer_name"]);
             Assert.NotEqual("", svc.CustomerDelete(c.CustomerId));
         }

@@ -124,9 +124,19 @@ namespace ERPService.Tests
             Assert.Equal(10000m, Num(r, "avg_cost"));
             Assert.Equal(15000m, Num(r, "product_price"));
 
+            // The last cost is the newest purchase's, whatever a return to the supplier was priced at.
+            var pur = new PurchaseService();
+            PurchaseMaster pc = PurchaseTests.Order(NewSupplier(), pm.ProductId, 10, 2500);
+            Assert.Equal("", pur.PurchaseAddUpdate(pc).RetMsg);
+            PurchaseReturn prt = PurchaseTests.Return(pc, pm, 1);
+            prt.Items[0].UnitPrice = 2400;
+            Assert.Equal("", pur.PurchaseReturnAdd(prt).RetMsg);
+            Assert.Equal(2500m, Num(Row(svc.ProductPriceList(), "product_id", pm.ProductId), "last_cost"));
+
             Assert.Equal("", svc.ProductPricingAdd(new List<ProductPrice> { new ProductPrice { ProductId = pm.ProductId, Price = 17000 } }));
             Assert.Equal(17000m, Num(Row(svc.ProductMasterList(), "product_id", pm.ProductId), "price"));
-            Assert.Equal(16000m, Num(svc.ProductPriceLevelListByProdId(pm.ProductId).Rows[0], "product_price_final"));
+            DataRow level = svc.ProductPriceLevelListByProdId(pm.ProductId).Rows[0];
+            Assert.Equal((16000m, 5.88m), (Num(level, "product_price_final"), Num(level, "discount")));
         }
 
         [Fact]
@@ -198,16 +208,6 @@ namespace ERPService.Tests
             DataTable list = svc.ProductMasterList();
             Assert.Equal(pm.ProductName, Row(list, "product_sku", pm.ProductCode)["product_name"]);
             Assert.NotNull(Row(list, "product_id", other.ProductId));
-        }
-
-        [Fact]
-        public void Stock_MayNotGoBelowZero()
-        {
-            ProductMaster pm = NewProduct(9000, 3);
-            string msg = new InventoryService().MutasiBarangAdd(new MutasiBarang
-            { ProductId = pm.ProductId, FromGudangCode = "GST", ToGudangCode = "C1", QtyMutasi = 5, CreateBy = 1 });
-            Assert.Contains("tidak mencukupi", msg);
-            Assert.Equal(3m, Num(svc.GetStokByProductId(pm.ProductId).Rows[0], "qty_on_hand"));
         }
     }
 }

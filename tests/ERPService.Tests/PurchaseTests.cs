@@ -23,7 +23,7 @@ namespace ERPService.Tests
             finally { Environment.SetEnvironmentVariable("ERP_DB", local); }
         }
 
-        private static PurchaseMaster Order(int supplierId, int productId, int qty, decimal cost, decimal kurir = 0)
+        internal static PurchaseMaster Order(int supplierId, int productId, int qty, decimal cost, decimal kurir = 0)
         {
             return new PurchaseMaster
             {
@@ -57,7 +57,7 @@ namespace ERPService.Tests
             return (sup, pm, pc);
         }
 
-        private PurchaseReturn Return(PurchaseMaster pc, ProductMaster pm, int qty)
+        internal static PurchaseReturn Return(PurchaseMaster pc, ProductMaster pm, int qty)
         {
             return new PurchaseReturn
             {
@@ -173,17 +173,34 @@ namespace ERPService.Tests
         public void B6_ApplyReturnToInvoice()
         {
             var (sup, pm, pc) = Bought();
-            PurchaseReturn prt = Return(pc, pm, 4);
+            PurchaseReturn prt = Return(pc, pm, 2), second = Return(pc, pm, 2);
             Assert.Equal("", svc.PurchaseReturnAdd(prt).RetMsg);
+            Assert.Equal("", svc.PurchaseReturnAdd(second).RetMsg);
 
             Assert.Equal("", svc.PurchaseReturnApplyInvoiceBalance(prt));
-            Assert.Equal(15000, Balance(pc.PurchaseId));
+            Assert.Equal(20000, Balance(pc.PurchaseId));
             Assert.Equal(6, Stock(new InventoryService(), pm.ProductId));
             DataRow p = Row(svc.GetPaymentPurchaseList(prt.InvoiceId), "pay_ref_no", prt.PurchaseReturnNo);
-            Assert.Equal(10000m, Convert.ToDecimal(p["amount"]));
+            Assert.Equal(5000m, Convert.ToDecimal(p["amount"]));
 
+            // The same return again is refused, though the other one still covers its amount.
             Assert.NotEqual("", svc.PurchaseReturnApplyInvoiceBalance(prt));
+            Assert.Equal(20000, Balance(pc.PurchaseId));
+            Assert.Equal("", svc.PurchaseReturnApplyInvoiceBalance(second));
             Assert.Equal(15000, Balance(pc.PurchaseId));
+        }
+
+        [Fact]
+        public void PurchaseWithARefusedFirstLine_RolledBack()
+        {
+            int sup = NewSupplier();
+            ProductMaster pm = NewProduct(2000);
+            PurchaseMaster pc = Order(sup, pm.ProductId, 6, 2500);
+            pc.ItemList[0].GudangCode = "GDX";
+            pc.ItemList.Add(Order(sup, pm.ProductId, 3, 2500).ItemList[0]);
+            Assert.Contains("GDX", svc.PurchaseAddUpdate(pc).RetMsg);
+            Assert.Equal(0, Stock(new InventoryService(), pm.ProductId));
+            Assert.Empty(svc.PurchaseListBySupplier(sup).Rows);
         }
 
         [Fact]

@@ -183,6 +183,14 @@ namespace ERPService.Tests
             ret.Items[0].Qty = 4;
             Assert.NotEqual("", svc.SaleReturnAdd(ret).RetMsg);
             Assert.Equal(15000m, svc.InvoiceDataBySaleId(sale.SaleId).TotalRetur);
+
+            // A product made from a 24-piece carton goes back to stock as the part of a carton returned.
+            ProductMaster carton = NewProduct(24000), piece = NewProduct(1000, 12);
+            Assert.Equal("", prd.ProductKonversiAddUpdate(new ProductConversi { FromProductId = carton.ProductId, ToProductId = piece.ProductId, QtyConvert = 24, IsNew = true }));
+            sale = Sell(NewSale(NewCustomer(), Line(piece.ProductId, 12, 1500)));
+            Assert.Equal("", svc.SaleReturnAdd(new SaleMaster { SaleId = sale.SaleId, InvoiceId = sale.InvoiceId, SaleDate = Today, TotalPrice = 18000,
+                                                               IsTunai = true, Items = new List<SaleItems> { Line(piece.ProductId, 12, 1500) } }).RetMsg);
+            Assert.Equal(0.5m, (decimal)Row(new InventoryService().ProductStokList("C1"), "product_id", carton.ProductId)["qty_stock"]);
         }
 
         [Fact]

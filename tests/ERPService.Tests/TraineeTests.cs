@@ -4,6 +4,7 @@ using System.Linq;
 using ERPService.Entity;
 using ERPService.Service;
 using Xunit;
+using static ERPService.Tests.TestData;
 
 namespace ERPService.Tests
 {
@@ -12,11 +13,6 @@ namespace ERPService.Tests
         private readonly EmpSetupDataService setup = new EmpSetupDataService();
         private readonly EmpHistoryService hst = new EmpHistoryService();
         private readonly EmpCreateCvService cv = new EmpCreateCvService();
-
-        private static DataRow Find(DataTable dt, string col, object val)
-        {
-            return dt.Rows.Cast<DataRow>().FirstOrDefault(r => r[col].ToString() == val.ToString());
-        }
 
         private EmpPerson NewStudent()
         {
@@ -28,7 +24,7 @@ namespace ERPService.Tests
             };
             e.Address = new EmpAddress { City = "Bandung", AddressLine = "Jl. Dago 1", NoHp = "0812", Email = "s@lpk.id" };
             e.Summary = new EmpSummary { LastPddkId = 3, IsKeluarNegeri = "N", StatusEmpCode = "AKTIF", IsPengalamanKerja = "Y", CountKeluarga = 4, MerokokCode = "N", Skill = "Las", NoPassport = "X123" };
-            e.Fisik = new EmpFisik { TinggiBadan = 170, BeratBadan = 60, MataKanan = 1.0m, MataKiri = 0.8m, UkPgg = 80, UkSepatu = 42, GolDarah = "O", PernahKriminal = "N", TanganDominanCode = "KA", KelemahanWarna = "N" };
+            e.Fisik = new EmpFisik { TinggiBadan = 170, BeratBadan = 60, MataKanan = 1.0m, MataKiri = 0.8m, UkPgg = 80, UkSepatu = 23.5m, GolDarah = "O", PernahKriminal = "N", TanganDominanCode = "KA", KelemahanWarna = "N" };
             Assert.Equal("", setup.EmployeeDataDasarSaveUpdate(e));
             Assert.True(e.EmpId > 0);
             return e;
@@ -38,7 +34,7 @@ namespace ERPService.Tests
         {
             string name = TestData.Code("CO");
             Assert.Equal("", setup.CompanyDataAddOrUpdate(new MsCompany { NamaCompany = name, Alamat = "Osaka" }));
-            return (int)Find(setup.CompanyDataList(), "nama_company", name)["company_id"];
+            return (int)Row(setup.CompanyDataList(), "nama_company", name)["company_id"];
         }
 
         private long NewOrder(string note)
@@ -52,16 +48,16 @@ namespace ERPService.Tests
         {
             string name = TestData.Code("LPK");
             Assert.Equal("", setup.LPKDataAddOrUpdate(new MsLPK { NamaLpk = name, Alamat = "Bekasi" }));
-            DataRow r = Find(setup.LKPDataList(), "nama_lpk", name);
+            DataRow r = Row(setup.LKPDataList(), "nama_lpk", name);
             int id = int.Parse((string)r["lpk_id"]);
             Assert.Equal("Bekasi", r["alamat"]);
 
             Assert.Equal("", setup.LPKDataAddOrUpdate(new MsLPK { LpkId = id, NamaLpk = name, Alamat = "Bogor" }));
-            Assert.Equal("Bogor", Find(setup.LKPDataList(), "lpk_id", id)["alamat"]);
+            Assert.Equal("Bogor", Row(setup.LKPDataList(), "lpk_id", id)["alamat"]);
             Assert.NotEqual("", setup.LPKDataAddOrUpdate(new MsLPK { NamaLpk = " " }));
 
             Assert.Equal("", setup.LPKDataDelete(id));
-            Assert.Null(Find(setup.LKPDataList(), "lpk_id", id));
+            Assert.Null(Row(setup.LKPDataList(), "lpk_id", id));
         }
 
         [Fact]
@@ -70,18 +66,18 @@ namespace ERPService.Tests
             int id = NewCompany();
             string name = TestData.Code("CO");
             Assert.Equal("", setup.CompanyDataAddOrUpdate(new MsCompany { CompanyId = id, NamaCompany = name, Alamat = "Kobe" }));
-            Assert.Equal("Kobe", Find(setup.CompanyDataList(), "company_id", id)["alamat"]);
-            Assert.Equal(name, Find(setup.CompanyDataList(), "company_id", id)["nama_company"]);
+            Assert.Equal("Kobe", Row(setup.CompanyDataList(), "company_id", id)["alamat"]);
+            Assert.Equal(name, Row(setup.CompanyDataList(), "company_id", id)["nama_company"]);
 
             Assert.Equal("", setup.CompanyDataDelete(id));
-            Assert.Null(Find(setup.CompanyDataList(), "company_id", id));
+            Assert.Null(Row(setup.CompanyDataList(), "company_id", id));
         }
 
         [Fact]
         public void T3_StudentBiodata()
         {
             var e = NewStudent();
-            DataRow r = Find(setup.BiodataSiswaList(), "emp_id", e.EmpId);
+            DataRow r = Row(setup.BiodataSiswaList(), "emp_id", e.EmpId);
             Assert.Equal((e.NamaLengkap, "Bandung", "Islam", "SMA"),
                 ((string)r["emp_name"], (string)r["city"], (string)r["agama_desc_indo"], (string)r["pddk_desc_indo"]));
 
@@ -91,15 +87,19 @@ namespace ERPService.Tests
             Assert.Equal((170m, 0.8m, "KA", "Las", "Aktif", "Y", 4),
                 (d.Fisik.TinggiBadan, d.Fisik.MataKiri, d.Fisik.TanganDominanCode, d.Summary.Skill, d.Summary.StatusEmpDesc, d.Summary.IsPengalamanKerja, d.Summary.CountKeluarga));
             Assert.NotNull(d.Fisik.Foto);
+            // The body sizes read are those stored, so an edit stores them unchanged.
+            Func<decimal> shoe = () => Convert.ToDecimal(cv.DatabaseSiswaList(TestData.Today, TestData.Today, " AND emp.emp_id = " + e.EmpId).Rows[0]["us"]);
+            Assert.Equal(d.Fisik.UkSepatu, shoe());
 
             d.NamaLengkap += "X";
             d.Address.NoHp = "0899";
             Assert.Equal("", setup.EmployeeDataDasarSaveUpdate(d));
+            Assert.Equal(d.Fisik.UkSepatu, shoe());
             var d2 = setup.GetEmployeeDataById(e.EmpId);
             Assert.Equal((d.NamaLengkap, "0899", "Bandung", d.TglLahirTs), (d2.NamaLengkap, d2.Address.NoHp, d2.Address.City, d2.TglLahirTs));
 
             Assert.Equal("", setup.EmployeeDataDelete(e.EmpId));
-            Assert.Null(Find(setup.BiodataSiswaList(), "emp_id", e.EmpId));
+            Assert.Null(Row(setup.BiodataSiswaList(), "emp_id", e.EmpId));
         }
 
         [Fact]
@@ -240,6 +240,7 @@ namespace ERPService.Tests
             Assert.Equal(("6 bulan", "2023年", "無", "右", "吸わない", "読書", 170),
                 (p.lamaBelajarJapan, p.periodeBelajarJapan, p.is_kriminal, p.tangan_dominan_jpn, p.merokok_jpn, p.hobiJPN, p.tinggiBadan));
             Assert.True(p.usia >= 24);
+            Assert.Equal("X123", p.noPassport);
 
             CvRiwayat h = cv.GetCvRiwayatByEmpId(emp);
             Assert.Equal(new[] { "中学校", "高等学校" }, h.pendidikan.Select(x => x.pddk_desc_japan));
@@ -255,9 +256,11 @@ namespace ERPService.Tests
         public void T11_StudentReport()
         {
             var e = NewStudent();
-            DataRow r = Assert.Single(cv.DatabaseSiswaList("", "", " AND emp.emp_id = " + e.EmpId).Rows.Cast<DataRow>());
-            Assert.Equal((e.NamaLengkap, "Jl. Dago 1", "SMA", "YA", "Las", 170m),
-                ((string)r["emp_name"], (string)r["alamat"], (string)r["pddk_terakhir"], (string)r["pengalaman_kerja"], (string)r["skill"], (decimal)r["tb"]));
+            string filter = " AND emp.emp_id = " + e.EmpId;
+            DataRow r = Assert.Single(cv.DatabaseSiswaList(TestData.Today, TestData.Today, filter).Rows.Cast<DataRow>());
+            Assert.Equal((e.NamaLengkap, "Jl. Dago 1", "SMA", "YA", "Las", 170),
+                ((string)r["emp_name"], (string)r["alamat"], (string)r["pddk_terakhir"], (string)r["pengalaman_kerja"], (string)r["skill"], (int)r["tb"]));
+            Assert.Empty(cv.DatabaseSiswaList("2020-01-01", "2020-12-31", filter).Rows);
         }
 
         [Fact]
@@ -275,7 +278,7 @@ namespace ERPService.Tests
             Assert.Equal("", cv.TraineeUpdateTglBerangkat(t));
             string lpk = TestData.Code("LPK");
             setup.LPKDataAddOrUpdate(new MsLPK { NamaLpk = lpk });
-            t.AsalLPK = int.Parse((string)Find(setup.LKPDataList(), "nama_lpk", lpk)["lpk_id"]);
+            t.AsalLPK = int.Parse((string)Row(setup.LKPDataList(), "nama_lpk", lpk)["lpk_id"]);
             Assert.Equal("", cv.TraineeUpdateAsalLPK(t));
 
             DataRow r = cv.DaftarTraineeFilter(filter).Rows[0];
