@@ -142,8 +142,7 @@ BEGIN
 END;
 $$ LANGUAGE plpgsql;
 
--- Pays an invoice; overpaying leaves a negative balance to refund. Refusals raise, because the
--- DAO overwrites this message on a deposit payment.
+-- Pays an invoice; overpaying leaves a negative balance to refund. A missing invoice raises.
 CREATE FUNCTION sp_payment_invoice_add(p_payment_id bigint, p_invoice_id bigint, p_pay_date text,
                                        p_pay_group text, p_amount numeric) RETURNS text AS $$
 BEGIN

@@ -29,6 +29,7 @@ namespace ERPService.Dao
 	                            un.login = @1
                             AND un.pwd = @2
                             AND un.remove_date IS NULL
+                            AND un.is_active = 'Y'
                         ";
 
             UserLogin auth = new UserLogin();

@@ -31,7 +31,7 @@ namespace ERPService.Dao {
                                 adj.remarks
                             FROM adjust_stok adj
                             WHERE
-		                         adj.adjust_stok_date > to_timestamp(@1,'YYYY-MM-DD')
+		                         adj.adjust_stok_date >= to_timestamp(@1,'YYYY-MM-DD')
 		                    AND  adj.adjust_stok_date < to_timestamp(@2,'YYYY-MM-DD') + interval '1 day';
                         ";
 

@@ -41,30 +41,29 @@ namespace ERPService.Dao
         
         public DataTable GetMenuItemByRoleId(int RoleId)
         {
-            // isnull is not a built-in PostgreSQL function, so this query depends on a
-            // user-defined isnull existing in the database. RoleId is never used in the SQL, so
-            // every menu item is returned.
+            // Every menu item, with the role's rights on it ('N', read as false, where it has none).
             string sql = @"
                             select 
 	                             mm.id
-	                            ,isnull(mm.parent_id,0) as parent_id
+	                            ,COALESCE(mm.parent_id,0) as parent_id
 	                            ,mm.seq_no
 	                            ,mm.caption
 	                            ,mm.dll_name
 	                            ,mm.module_name
 	                            ,mm.icon
-	                            ,isnull(mm.allow_view,'N') as allow_view
-	                            ,isnull(mm.allow_save,'N') as allow_save
-	                            ,isnull(mm.allow_edit,'N') as allow_edit
-	                            ,isnull(mm.allow_delete,'N') as allow_delete
-	                            ,isnull(mm.allow_print,'N') as allow_print
+	                            ,COALESCE(ra.allow_view,'N') as allow_view
+	                            ,COALESCE(ra.allow_save,'N') as allow_save
+	                            ,COALESCE(ra.allow_edit,'N') as allow_edit
+	                            ,COALESCE(ra.allow_delete,'N') as allow_delete
+	                            ,COALESCE(ra.allow_print,'N') as allow_print
                             from menu_items mm
+                            left join role_access ra on mm.id = ra.menu_item_id and ra.role_id = @1
                             ";
 
             try
             {
 
-                return db.execSQL(sql);
+                return db.execSQL(sql, RoleId);
 
             }
             catch (Exception ex)

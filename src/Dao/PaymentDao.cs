@@ -108,10 +108,12 @@ namespace ERPService.Dao {
                     pay.PayRefNo, pay.PayDate, pay.PayGroup, pay.PayMethodTypeCode,
                     pay.Amount, pay.CreateBy, pay.Remarks, pay.NamaPembayar));
 
-                // RetMsg takes whatever text the procedure returns; unlike the refund path, it is
-                // not checked before going on.
+                // Any non-blank text from the procedure stops before the deposit movement, as on
+                // the refund path.
                 ret.RetMsg = this.db.execScalar("sp_payment_invoice_add",
                     pay.PaymentId, pay.InvoiceId, pay.PayDate, pay.PayGroup, pay.Amount).ToString();
+                if (ret.RetMsg.Trim() != string.Empty)
+                    return ret;
 
                 //payment pakai deposit ?
                 if (pay.PayMethodTypeCode == "DPST") {

@@ -492,8 +492,7 @@ namespace ERPService.Dao
                         d.ToUnitCost
                         );
 
-                    // The message from this call is overwritten by the next call before any check.
-                    // So only the "I" result can stop the loop.
+                    // A message from the "O" step stops before the "I" step runs.
                     retVal = db.execScalar("proc_product_stok_price_koreksi",
                         d.ProductId,
                         d.FromQty,
@@ -501,6 +500,10 @@ namespace ERPService.Dao
                         d.FromQty * d.FromUnitCost,
                         "O"
                         ).ToString();
+                    if (retVal.Trim() != string.Empty)
+                    {
+                        return retVal;
+                    }
 
                     retVal = db.execScalar("proc_product_stok_price_koreksi",
                         d.ProductId,

@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using ERPService.Dao;
 using ERPService.Entity;
 using ERPService.Service;
+using ERPService.Utils;
+using PgConn;
 using Xunit;
 
 namespace ERPService.Tests
@@ -47,10 +50,13 @@ namespace ERPService.Tests
 
             user.IsActive = "False";
             Assert.Equal("", acc.UserAddUpdate(user));
-            Assert.Equal("N", acc.AuthUser(login, "pw").IsActive);
+            Assert.Equal(0, acc.AuthUser(login, "pw").Id);
             Assert.Contains(acc.GetRoleList().AsEnumerable(), r => r.Field<int>("id") == roleId);
             Assert.Contains(acc.GetUserLoginList().AsEnumerable(), r => r["login"].ToString() == login.ToLower());
 
+            user.IsActive = "Y";
+            Assert.Equal("", acc.UserAddUpdate(user));
+            Assert.True(acc.AuthUser(login, "pw").Id > 0);
             acc.RemoveUser(user.Id);
             Assert.DoesNotContain(acc.GetUserLoginList().AsEnumerable(), r => r["login"].ToString() == login.ToLower());
             Assert.Equal(0, acc.AuthUser(login, "pw").Id);
@@ -68,6 +74,12 @@ namespace ERPService.Tests
             Assert.True(row.Field<bool>("allow_print"));
             Assert.Equal(shown, row.Field<int>("parent_id"));
             Assert.Equal(new[] { shown }, acc.GetAccessMenuBaseOnRoleId(roleId).AsEnumerable().Select(r => r.Field<int>("id")).ToArray());
+
+            // The DAO's own menu-by-role list carries this role's rights, and none for a role without any.
+            var dao = new MenuDao { db = new ClsPgConn(AppFactory.GetDbCnnString()) };
+            row = dao.GetMenuItemByRoleId(roleId).AsEnumerable().Single(r => r.Field<int>("id") == hidden);
+            Assert.Equal((false, true), (row.Field<bool>("allow_view"), row.Field<bool>("allow_print")));
+            Assert.False(dao.GetMenuItemByRoleId(NewRole()).AsEnumerable().Single(r => r.Field<int>("id") == hidden).Field<bool>("allow_print"));
 
             Assert.Throws<Npgsql.PostgresException>(() => acc.RoleAccessUpdate(new List<RolePermission> { Right(roleId, hidden, true), Right(roleId, -1, true) }));
             Assert.Equal(new[] { shown }, acc.GetAccessMenuBaseOnRoleId(roleId).AsEnumerable().Select(r => r.Field<int>("id")).ToArray());

@@ -86,6 +86,9 @@ namespace ERPService.Tests
                 .Single(r => Convert.ToInt64(r["adjust_stok_id"]) == a.AdjustStokId);
             string no = row["adjust_stok_no"].ToString();
             Assert.Matches("^ADJ[0-9]{8}$", no);
+            // one dated at the very start of the first day is listed too
+            new AccessService().ExecSqlUpdate("UPDATE adjust_stok SET adjust_stok_date = @1::date WHERE adjust_stok_id = @2", new object[] { today, a.AdjustStokId });
+            Assert.Contains(inv.AdjustStokList(today, today).AsEnumerable(), r => Convert.ToInt64(r["adjust_stok_id"]) == a.AdjustStokId);
 
             // a correction names the earlier adjustment's number
             Assert.Equal("", inv.AdjustStokAddRev1(Adj(id, "GST", 3, 4, "KOREKSI", no)));

@@ -98,6 +98,13 @@ namespace ERPService.Tests
             Assert.Equal(7, Stock(Online(() => new InventoryService()), pm.ProductId));
             Assert.Equal(21000, Balance(pc.PurchaseId, Online(() => new AccessService())));
             Assert.NotNull(Row(Online(() => new PurchaseService()).PurchaseMasterList(Today, Today), "purchase_id", pc.PurchaseId));
+
+            // A refused first line stops the copy, though the last line would pass.
+            PurchaseMaster bad = Order(sup, pm.ProductId, 5, 3000);
+            bad.ItemList[0].GudangCode = "GDX";
+            bad.ItemList.Add(Order(sup, pm.ProductId, 3, 3000).ItemList[0]);
+            Assert.Contains("GDX", svc.PurchaseAddUpdate_MutasiOnline(bad).RetMsg);
+            Assert.Equal(7, Stock(Online(() => new InventoryService()), pm.ProductId));
         }
 
         [Fact]
