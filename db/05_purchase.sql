@@ -190,7 +190,7 @@ BEGIN
         SELECT gudang_code INTO v_gudang FROM trans_mutasi
         WHERE ref_trans_id = p_item_id AND trans_type_code = 'BELI' ORDER BY 1 LIMIT 1;
         v_gudang := COALESCE(v_gudang, 'GST');
-        v_msg := sp_inventory_item_update(p_product_id, v_gudang, v_dqty::integer);
+        v_msg := sp_inventory_item_update(p_product_id, v_gudang, v_dqty);
         IF COALESCE(v_msg, '') <> '' THEN
             RAISE EXCEPTION '%', v_msg;
         END IF;

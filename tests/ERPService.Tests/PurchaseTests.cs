@@ -139,6 +139,11 @@ namespace ERPService.Tests
             // The stored line is now 8 at 3000, so the same correction no longer matches and is refused.
             Assert.ThrowsAny<Exception>(() => svc.PurchaseKoreksi(pc.PurchaseId, new List<ItemKoreksi> { k }));
             Assert.Equal(8, Stock(new InventoryService(), pm.ProductId));
+
+            // A part qty moves the stock by exactly that part.
+            k.FromQty = 8; k.FromUnitCost = 3000; k.ToQty = 7.5m;
+            Assert.Equal("", svc.PurchaseKoreksi(pc.PurchaseId, new List<ItemKoreksi> { k }));
+            Assert.Equal(7.5m, Stock(new InventoryService(), pm.ProductId));
         }
 
         [Fact]
