@@ -2,6 +2,7 @@ using System;
 using System.Web;
 using PgConn;
 using ERPService.Utils;
+using ERPService.Entity;
 
 namespace ERPService.Dao
 {
@@ -36,7 +37,7 @@ namespace ERPService.Dao
         {
             try
             {
-                long hasil = GetCounterById("CUSTOMER_CODE");
+                long hasil = GetCounterById(CounterType.CUSTOMER_CODE);
                 // "000000" pads to at least six digits, so 42 gives "000042". Values above 999999
                 // grow past six digits rather than being cut short.
                 return string.Format("{0}", hasil.ToString("000000"));
@@ -51,7 +52,7 @@ namespace ERPService.Dao
         {
             try
             {
-                long hasil = GetCounterById("SUPPLIER_CODE");
+                long hasil = GetCounterById(CounterType.SUPPLIER_CODE);
                 return string.Format("{0}", hasil.ToString("000000"));
 
             }
@@ -64,7 +65,7 @@ namespace ERPService.Dao
         {
             try
             {
-                long hasil = GetCounterById("PURCHASE_CODE");
+                long hasil = GetCounterById(CounterType.PURCHASE_CODE);
                 return string.Format("PC{0}", hasil.ToString("000000"));
 
             }
@@ -82,7 +83,7 @@ namespace ERPService.Dao
         {
             try
             {
-                long hasil = (long)dbOnline.execScalar("utils_master_counter", "PURCHASE_CODE");
+                long hasil = (long)dbOnline.execScalar("utils_master_counter", CounterType.PURCHASE_CODE);
                 return string.Format("PC{0}", hasil.ToString("000000"));
 
             }
@@ -96,7 +97,7 @@ namespace ERPService.Dao
         {
             try
             {
-                long hasil = GetCounterById("PURCHASE_RETURN");
+                long hasil = GetCounterById(CounterType.PURCHASE_RETURN);
                 return string.Format("PR{0}", hasil.ToString("000000"));
 
             }
@@ -110,7 +111,7 @@ namespace ERPService.Dao
         {
             try
             {
-                long hasil = GetCounterById("SHIPMENT_NO");
+                long hasil = GetCounterById(CounterType.SHIPMENT_TRACKNO);
                 return string.Format("SJ{0}", hasil.ToString("000000"));
 
             }
@@ -124,7 +125,7 @@ namespace ERPService.Dao
         {
             try
             {
-                long hasil = GetCounterById("PAYMENT_MX");
+                long hasil = GetCounterById(CounterType.PAY_MX);
                 // In a custom numeric format the letters M and X are copied as literals, so 42
                 // gives "MX00000042".
                 return hasil.ToString("MX00000000");
@@ -140,7 +141,7 @@ namespace ERPService.Dao
         {
             try
             {
-                long hasil = GetCounterById("PAYMENT_RFDPST");
+                long hasil = GetCounterById(CounterType.PAY_REFUND_TO_DEPOSIT);
                 return hasil.ToString("RF00000000");
 
             }
@@ -154,7 +155,7 @@ namespace ERPService.Dao
         {
             try
             {
-                long hasil = GetCounterById("ADJUST_CODE");
+                long hasil = GetCounterById(CounterType.ADJUST_CODE);
                 // A, D and J are literals too, so 7 gives "ADJ00000007".
                 return hasil.ToString("ADJ00000000");
 
@@ -175,7 +176,7 @@ namespace ERPService.Dao
                 accDao.db = db;
                 string cabangCode = accDao.CstoreValueByParamCode("INV_CABANG_CODE");
 
-                long hasil = GetCounterById("SALE_CODE");
+                long hasil = GetCounterById(CounterType.SALE_CODE);
                 // For example, counter 123, branch code "B1" and a date in March 2024 give
                 // "00123/B1/HJP/03/2024". The month comes from the date passed in, not from today.
                 string strHasil = string.Format("{0}/{1}/HJP/{2}", hasil.ToString("00000"), cabangCode, invDate.Date.ToString("MM/yyyy"));
@@ -192,7 +193,7 @@ namespace ERPService.Dao
         {
             try
             {
-                long hasil = GetCounterById("SALE_RETURN");
+                long hasil = GetCounterById(CounterType.SALE_RETURN);
                 return hasil.ToString("SR00000000");
 
             }

@@ -117,7 +117,7 @@ namespace ERPService.Dao {
                 // The movement date is the date on the application server, formatted as
                 // yyyy-MM-dd, not a date taken from the transfer.
                 uptM.TransDate = System.DateTime.Now.Date.ToString("yyyy-MM-dd");
-                uptM.TransTypeCode = "MTSI";
+                uptM.TransTypeCode = TRANS_TYPE_CODE.MUTASI;
                 // Both legs point at the same mutasi id with type MTSI, which ties the out and in
                 // movements to one transfer.
                 uptM.RefTransId = mutasi.MutasiId;
@@ -136,7 +136,7 @@ namespace ERPService.Dao {
                 uptS.GudangCode = mutasi.ToGudangCode;
                 uptS.IOFlag = "I";
                 uptS.TransDate = System.DateTime.Now.Date.ToString("yyyy-MM-dd");
-                uptS.TransTypeCode = "MTSI";
+                uptS.TransTypeCode = TRANS_TYPE_CODE.MUTASI;
                 uptS.RefTransId = mutasi.MutasiId;
                 uptS.Qty = mutasi.QtyMutasi;
                 uptS.UnitCost = mutasi.UnitCost;
@@ -179,7 +179,7 @@ namespace ERPService.Dao {
                 upt.GudangCode = adj.GudangCode;
                 upt.IOFlag = (adj.ToQty > adj.FromQty) ? "I" : "O";
                 upt.TransDate = System.DateTime.Now.Date.ToString("yyyy-MM-dd");
-                upt.TransTypeCode = "ADJT";
+                upt.TransTypeCode = TRANS_TYPE_CODE.ADJUST;
                 upt.RefTransId = adj.AdjustStokId;
                 // The quantity is always the positive difference, and the direction is carried by
                 // IOFlag; e.g. FromQty 10 and ToQty 7 give O with Qty 3.
@@ -250,7 +250,7 @@ namespace ERPService.Dao {
                 // posted as O with a quantity of 0.
                 upt.IOFlag = (adj.ToQty > adj.FromQty) ? "I" : "O";
                 upt.TransDate = System.DateTime.Now.Date.ToString("yyyy-MM-dd");
-                upt.TransTypeCode = "ADJT";
+                upt.TransTypeCode = TRANS_TYPE_CODE.ADJUST;
                 upt.RefTransId = adj.AdjustStokId;
                 if (adj.ToQty > adj.FromQty) {
                     upt.Qty = adj.ToQty - adj.FromQty;

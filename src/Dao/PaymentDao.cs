@@ -173,7 +173,7 @@ namespace ERPService.Dao {
                     return ret;
 
                 //payment refund SECARA DEPOSIT ?
-                if (pay.PayGroup == "RF_DEPOSIT") {
+                if (pay.PayGroup == PaymentGroupType.PAY_REFUND_TO_DEPOSIT) {
                     ret.RetMsg = this.db.execScalar("sp_customer_saldo_mutasi_add",
                                 pay.CustomerId, pay.PayDate, "I",
                                 pay.PaymentId, pay.PayGroup, pay.Amount).ToString();

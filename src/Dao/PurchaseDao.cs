@@ -761,7 +761,7 @@ namespace ERPService.Dao
                     // is passed negated.
                     db.execScalar("proc_inventory_item_addupdate",
                         itm.ProductId,
-                        "C1",
+                        Gudang.GD_1,
                         -itm.Qty);
 
                     // The stock price entry gets the positive quantity with type "PCR". The
@@ -771,7 +771,7 @@ namespace ERPService.Dao
                         itm.ProductId,
                         itm.Qty,
                         itm.UnitPrice,
-                        "PCR");
+                        StokPriceType.PURCHASE_RTN);
                 }
 
                 RV.RetVal = prt;

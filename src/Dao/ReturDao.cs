@@ -313,7 +313,7 @@ namespace ERPService.Dao
                 item.GudangCode = "GST";
                 item.IOFlag = rc.ToQty > rc.FromQty ? "I" : "O";
                 item.TransDate = DateTime.Now.Date.ToString("yyyy-MM-dd");
-                item.TransTypeCode = "RTCH";
+                item.TransTypeCode = TRANS_TYPE_CODE.RETUR_CHANGE;
                 item.RefTransId = rc.ReturDetailId;
                 if (rc.ToQty > rc.FromQty)
                 {

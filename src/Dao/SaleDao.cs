@@ -87,7 +87,7 @@ namespace ERPService.Dao
                     itmTran.TransDate = sale.SaleDate;
                     itmTran.IOFlag = "O";
                     itmTran.GudangCode = "GST";//GST
-                    itmTran.TransTypeCode = "JUAL";
+                    itmTran.TransTypeCode = TRANS_TYPE_CODE.JUAL;
                     itmTran.RefTransId = sale_itm_id; //SalesProductId
                     itmTran.ProductId = itm.ProductId;
                     itmTran.Qty = (int)itm.Qty;
@@ -536,14 +536,14 @@ namespace ERPService.Dao
                     {
                         db.execScalar("proc_inventory_item_addupdate"
                                         , ModUtils.GetFieldForInt(dr["product_id"])
-                                        , "C1"
+                                        , Gudang.GD_1
                                         , ModUtils.GetFieldForNum(dr["qty"]));
 
                         db.execScalar("proc_product_stok_price_add"
                                         , ModUtils.GetFieldForInt(dr["product_id"])
                                         , ModUtils.GetFieldForNum(dr["qty"])
                                         , ModUtils.GetFieldForNum(dr["unit_price"])
-                                        , "SLR");
+                                        , StokPriceType.SALES_RTN);
                     }
 
                 }
@@ -646,7 +646,7 @@ namespace ERPService.Dao
                 itmTran.GudangCode = "GST";//GST
                 itmTran.IOFlag = item.RevisiTypeCode == "INSERT" ? "O" : "I";
                 itmTran.TransDate = System.DateTime.Now.Date.ToString("yyyy-MM-dd");
-                itmTran.TransTypeCode = "JUALREV";
+                itmTran.TransTypeCode = TRANS_TYPE_CODE.JUAL_REVISI;
                 itmTran.RefTransId = item.SaleProductId; //SalesProductId
                 itmTran.Qty = item.Qty;
                 itmTran.UnitCost = item.HppUnitCost;
