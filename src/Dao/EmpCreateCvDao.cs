@@ -14,7 +14,7 @@ namespace ERPService.Dao
 
         public DataTable GetAllEmpPhotoByOrderId(long orderId)
         {
-            DataTable itm;
+            DataTable dt;
             try
             {
                 SQL = @"
@@ -28,13 +28,13 @@ namespace ERPService.Dao
 	                                dt.order_id = @1
                                 AND dt.cancel_date IS NULL
                             ";
-                itm = db.execSQL(SQL, orderId);
+                dt = db.execSQL(SQL, orderId);
             }
             catch (Exception exc)
             {
                 throw exc;
             }
-            return itm;
+            return dt;
         }
 
 
@@ -156,8 +156,8 @@ namespace ERPService.Dao
 
         public CvRiwayat GetCvRiwayatByEmpId(long empId)
         {
-            string itm;
-            CvRiwayat itmj;
+            string json;
+            CvRiwayat riwayat;
             try
             {
                 SQL = @"
@@ -241,14 +241,14 @@ namespace ERPService.Dao
                             ) x
                             ";
 
-                itm = db.execSQL(SQL, empId).Rows[0][0].ToString();
-                itmj = JsonConvert.DeserializeObject<CvRiwayat>(itm);
+                json = db.execSQL(SQL, empId).Rows[0][0].ToString();
+                riwayat = JsonConvert.DeserializeObject<CvRiwayat>(json);
             }
             catch (Exception exc)
             {
                 throw exc;
             }
-            return itmj;
+            return riwayat;
         }
 
 

@@ -173,7 +173,7 @@ namespace ERPService.Dao
 
         public EmpPerson GetEmployeeDataById(long empId)
         {
-            EmpPerson dt = new EmpPerson();
+            EmpPerson emp = new EmpPerson();
             try
             {
                 SQL = @"
@@ -250,55 +250,55 @@ namespace ERPService.Dao
                 DataTable tbl = db.execSQL(SQL, new object[] { empId });
                 if(tbl.Rows.Count > 0)
                 {
-                    dt.EmpId = tbl.Rows[0]["emp_id"].GetFieldForLong();
-                    dt.Address.AddressLine = tbl.Rows[0]["address_line"].ToString();
-                    dt.Address.City = tbl.Rows[0]["city"].ToString();
-                    dt.Address.NoHp = tbl.Rows[0]["no_hp"].ToString();
-                    dt.AgamaId = tbl.Rows[0]["agama_id"].GetFieldForInt();
-                    dt.AgamaDesc = tbl.Rows[0]["agama_desc_indo"].ToString();
-                    dt.TglLahir = tbl.Rows[0]["dob"].ToString();
-                    dt.TglLahirTs = tbl.Rows[0]["dob_ts"].GetFieldForLong();
-                    dt.BirthPlace = tbl.Rows[0]["birth_place"].ToString();
-                    dt.BirthPlaceJPN = tbl.Rows[0]["birth_place_jpn"].ToString();
-                    dt.Fisik.BeratBadan = tbl.Rows[0]["berat_badan"].GetFieldForInt();
-                    dt.Fisik.GolDarah = tbl.Rows[0]["gol_darah"].ToString();
-                    dt.Fisik.MataKanan = tbl.Rows[0]["mata_kanan"].GetFieldForNum();
-                    dt.Fisik.MataKiri = tbl.Rows[0]["mata_kiri"].GetFieldForNum();
-                    dt.Fisik.KelemahanWarna = tbl.Rows[0]["is_lemah_warna"].ToString();
-                    dt.Fisik.PernahKriminal = tbl.Rows[0]["is_kriminal"].ToString();
-                    dt.Fisik.TanganDominanCode = tbl.Rows[0]["tangan_code"].ToString();
-                    dt.Fisik.TinggiBadan = tbl.Rows[0]["tinggi_badan"].GetFieldForInt();
-                    dt.Fisik.UkPgg = tbl.Rows[0]["uk_pgg"].GetFieldForInt();
-                    dt.Fisik.UkSepatu = tbl.Rows[0]["uk_sepatu"].GetFieldForInt();
+                    emp.EmpId = tbl.Rows[0]["emp_id"].GetFieldForLong();
+                    emp.Address.AddressLine = tbl.Rows[0]["address_line"].ToString();
+                    emp.Address.City = tbl.Rows[0]["city"].ToString();
+                    emp.Address.NoHp = tbl.Rows[0]["no_hp"].ToString();
+                    emp.AgamaId = tbl.Rows[0]["agama_id"].GetFieldForInt();
+                    emp.AgamaDesc = tbl.Rows[0]["agama_desc_indo"].ToString();
+                    emp.TglLahir = tbl.Rows[0]["dob"].ToString();
+                    emp.TglLahirTs = tbl.Rows[0]["dob_ts"].GetFieldForLong();
+                    emp.BirthPlace = tbl.Rows[0]["birth_place"].ToString();
+                    emp.BirthPlaceJPN = tbl.Rows[0]["birth_place_jpn"].ToString();
+                    emp.Fisik.BeratBadan = tbl.Rows[0]["berat_badan"].GetFieldForInt();
+                    emp.Fisik.GolDarah = tbl.Rows[0]["gol_darah"].ToString();
+                    emp.Fisik.MataKanan = tbl.Rows[0]["mata_kanan"].GetFieldForNum();
+                    emp.Fisik.MataKiri = tbl.Rows[0]["mata_kiri"].GetFieldForNum();
+                    emp.Fisik.KelemahanWarna = tbl.Rows[0]["is_lemah_warna"].ToString();
+                    emp.Fisik.PernahKriminal = tbl.Rows[0]["is_kriminal"].ToString();
+                    emp.Fisik.TanganDominanCode = tbl.Rows[0]["tangan_code"].ToString();
+                    emp.Fisik.TinggiBadan = tbl.Rows[0]["tinggi_badan"].GetFieldForInt();
+                    emp.Fisik.UkPgg = tbl.Rows[0]["uk_pgg"].GetFieldForInt();
+                    emp.Fisik.UkSepatu = tbl.Rows[0]["uk_sepatu"].GetFieldForInt();
                     if (tbl.Rows[0]["foto"] != DBNull.Value)
                     {
-                        dt.Fisik.Foto = (Byte[])tbl.Rows[0]["foto"];
+                        emp.Fisik.Foto = (Byte[])tbl.Rows[0]["foto"];
                     }
-                    dt.Gender = tbl.Rows[0]["sex"].ToString();
-                    dt.HobiJenis = tbl.Rows[0]["hobi_jenis"].ToString();
-                    dt.HobiKategori = tbl.Rows[0]["hobi_kategori"].ToString();
-                    dt.NamaLengkap = tbl.Rows[0]["emp_name"].ToString();
-                    dt.NamaLengkapJPN = tbl.Rows[0]["emp_name_jpn"].ToString();
-                    dt.StatusNikahId = tbl.Rows[0]["status_nikah_id"].GetFieldForInt();
-                    dt.StatusNikahDesc = tbl.Rows[0]["status_nikah_desc"].ToString();
-                    dt.StatusNikahDescJPN = tbl.Rows[0]["status_nikah_desc_jpn"].ToString();
-                    dt.Summary.AsalLpkId = tbl.Rows[0]["asal_lpk_id"].GetFieldForInt();
-                    dt.Summary.AsalLpkDesc = tbl.Rows[0]["nama_lpk"].ToString();
-                    dt.Summary.AvgPretest = tbl.Rows[0]["avg_pretest"].GetFieldForNum();
-                    dt.Summary.CountLuarNegeri = tbl.Rows[0]["count_luar_negeri"].GetFieldForInt();
-                    dt.Summary.CountKeluarga = tbl.Rows[0]["count_keluarga"].GetFieldForInt();
-                    dt.Summary.IsKeluarNegeri = tbl.Rows[0]["is_pergi_luar_negeri"].ToString();
-                    dt.Summary.IsPengalamanKerja = tbl.Rows[0]["is_pengalaman_kerja"].ToString();
-                    dt.Summary.LastPddkId = tbl.Rows[0]["pddk_id"].GetFieldForInt();
-                    dt.Summary.LastPddkDesc = tbl.Rows[0]["pddk_desc_indo"].ToString();
-                    dt.Summary.NoPassport = tbl.Rows[0]["no_passport"].ToString();
-                    dt.Summary.StatusEmpCode = tbl.Rows[0]["status_siswa_code"].ToString();
-                    dt.Summary.StatusEmpDesc = tbl.Rows[0]["status_siswa_desc"].ToString();
-                    dt.Summary.Skill = tbl.Rows[0]["skill"].ToString();
-                    dt.Summary.MerokokCode = tbl.Rows[0]["merokok_code"].ToString();
-                    dt.Summary.MerokokDesc = tbl.Rows[0]["merokok_desc"].ToString();
+                    emp.Gender = tbl.Rows[0]["sex"].ToString();
+                    emp.HobiJenis = tbl.Rows[0]["hobi_jenis"].ToString();
+                    emp.HobiKategori = tbl.Rows[0]["hobi_kategori"].ToString();
+                    emp.NamaLengkap = tbl.Rows[0]["emp_name"].ToString();
+                    emp.NamaLengkapJPN = tbl.Rows[0]["emp_name_jpn"].ToString();
+                    emp.StatusNikahId = tbl.Rows[0]["status_nikah_id"].GetFieldForInt();
+                    emp.StatusNikahDesc = tbl.Rows[0]["status_nikah_desc"].ToString();
+                    emp.StatusNikahDescJPN = tbl.Rows[0]["status_nikah_desc_jpn"].ToString();
+                    emp.Summary.AsalLpkId = tbl.Rows[0]["asal_lpk_id"].GetFieldForInt();
+                    emp.Summary.AsalLpkDesc = tbl.Rows[0]["nama_lpk"].ToString();
+                    emp.Summary.AvgPretest = tbl.Rows[0]["avg_pretest"].GetFieldForNum();
+                    emp.Summary.CountLuarNegeri = tbl.Rows[0]["count_luar_negeri"].GetFieldForInt();
+                    emp.Summary.CountKeluarga = tbl.Rows[0]["count_keluarga"].GetFieldForInt();
+                    emp.Summary.IsKeluarNegeri = tbl.Rows[0]["is_pergi_luar_negeri"].ToString();
+                    emp.Summary.IsPengalamanKerja = tbl.Rows[0]["is_pengalaman_kerja"].ToString();
+                    emp.Summary.LastPddkId = tbl.Rows[0]["pddk_id"].GetFieldForInt();
+                    emp.Summary.LastPddkDesc = tbl.Rows[0]["pddk_desc_indo"].ToString();
+                    emp.Summary.NoPassport = tbl.Rows[0]["no_passport"].ToString();
+                    emp.Summary.StatusEmpCode = tbl.Rows[0]["status_siswa_code"].ToString();
+                    emp.Summary.StatusEmpDesc = tbl.Rows[0]["status_siswa_desc"].ToString();
+                    emp.Summary.Skill = tbl.Rows[0]["skill"].ToString();
+                    emp.Summary.MerokokCode = tbl.Rows[0]["merokok_code"].ToString();
+                    emp.Summary.MerokokDesc = tbl.Rows[0]["merokok_desc"].ToString();
                 }
-                return dt;
+                return emp;
             }
             catch(Exception ex)
             {

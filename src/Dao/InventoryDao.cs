@@ -93,8 +93,8 @@ namespace ERPService.Dao {
         /// </summary>
         public string MutasiBarangAdd(MutasiBarang mutasi) {
             string         hasil = string.Empty;
-            TransMutasi    uptM = new TransMutasi();
-            TransMutasi    uptS = new TransMutasi();
+            TransMutasi    uptFrom = new TransMutasi();
+            TransMutasi    uptTo = new TransMutasi();
 
             try {
                 SQL = @"SELECT * FROM sp_mutasi_barang_add(@1, @2, @3, @4, @5) AS (mutasi_id bigint, unit_cost numeric(18));";
@@ -111,37 +111,37 @@ namespace ERPService.Dao {
                 //update inventory gudang FROM ---------------
                 purchDao = new PurchaseDao();
                 purchDao.db = db;
-                uptM.ProductId = mutasi.ProductId;
-                uptM.GudangCode = mutasi.FromGudangCode;
-                uptM.IOFlag = "O";
+                uptFrom.ProductId = mutasi.ProductId;
+                uptFrom.GudangCode = mutasi.FromGudangCode;
+                uptFrom.IOFlag = "O";
                 // The movement date is the date on the application server, formatted as
                 // yyyy-MM-dd, not a date taken from the transfer.
-                uptM.TransDate = System.DateTime.Now.Date.ToString("yyyy-MM-dd");
-                uptM.TransTypeCode = TRANS_TYPE_CODE.MUTASI;
+                uptFrom.TransDate = System.DateTime.Now.Date.ToString("yyyy-MM-dd");
+                uptFrom.TransTypeCode = TRANS_TYPE_CODE.MUTASI;
                 // Both legs point at the same mutasi id with type MTSI, which ties the out and in
                 // movements to one transfer.
-                uptM.RefTransId = mutasi.MutasiId;
-                uptM.Qty = mutasi.QtyMutasi;
-                uptM.UnitCost = mutasi.UnitCost;
+                uptFrom.RefTransId = mutasi.MutasiId;
+                uptFrom.Qty = mutasi.QtyMutasi;
+                uptFrom.UnitCost = mutasi.UnitCost;
                 // The cost of both legs comes from the unit cost the procedure returned, e.g. 5
                 // units at 2000 give a total of 10000, so the out and in amounts are equal.
-                uptM.TotalCost = (decimal)mutasi.QtyMutasi * mutasi.UnitCost;
-                hasil = purchDao.InventoryItemUpdateAdd(uptM);
+                uptFrom.TotalCost = (decimal)mutasi.QtyMutasi * mutasi.UnitCost;
+                hasil = purchDao.InventoryItemUpdateAdd(uptFrom);
                 // The incoming movement for the destination is written only if the outgoing one
                 // succeeded; a non-empty message stops here with just the source leg recorded.
                 if (hasil != string.Empty) return hasil;
 
                 // update inventory TO ------------------------
-                uptS.ProductId = mutasi.ProductId;
-                uptS.GudangCode = mutasi.ToGudangCode;
-                uptS.IOFlag = "I";
-                uptS.TransDate = System.DateTime.Now.Date.ToString("yyyy-MM-dd");
-                uptS.TransTypeCode = TRANS_TYPE_CODE.MUTASI;
-                uptS.RefTransId = mutasi.MutasiId;
-                uptS.Qty = mutasi.QtyMutasi;
-                uptS.UnitCost = mutasi.UnitCost;
-                uptS.TotalCost = (decimal)mutasi.QtyMutasi * mutasi.UnitCost;
-                hasil = purchDao.InventoryItemUpdateAdd(uptS);
+                uptTo.ProductId = mutasi.ProductId;
+                uptTo.GudangCode = mutasi.ToGudangCode;
+                uptTo.IOFlag = "I";
+                uptTo.TransDate = System.DateTime.Now.Date.ToString("yyyy-MM-dd");
+                uptTo.TransTypeCode = TRANS_TYPE_CODE.MUTASI;
+                uptTo.RefTransId = mutasi.MutasiId;
+                uptTo.Qty = mutasi.QtyMutasi;
+                uptTo.UnitCost = mutasi.UnitCost;
+                uptTo.TotalCost = (decimal)mutasi.QtyMutasi * mutasi.UnitCost;
+                hasil = purchDao.InventoryItemUpdateAdd(uptTo);
 
                 return hasil;
             }

@@ -73,13 +73,13 @@ namespace ERPService.Dao
 
         }
 
-        public void MenuAddUpdate(MenuData tgm)
+        public void MenuAddUpdate(MenuData menu)
         {
             try
             {
 
-                db.execUpdate("menu_item_addupdate", tgm.Id, tgm.ParentId, tgm.Caption, tgm.DllName
-                              , tgm.ModuleName, tgm.Icon);
+                db.execUpdate("menu_item_addupdate", menu.Id, menu.ParentId, menu.Caption, menu.DllName
+                              , menu.ModuleName, menu.Icon);
 
 
             }

@@ -281,17 +281,17 @@ namespace ERPService.Dao
 
             try {
 
-                DataTable temp = db.execSQL(SQL, ProductId);
+                DataTable dt = db.execSQL(SQL, ProductId);
 
                 // When no row matches, an empty ProductMaster with default values is returned
                 // rather than null.
-                if (temp.Rows.Count > 0)
+                if (dt.Rows.Count > 0)
                 {
-                    pm.ProductId = ModUtils.GetFieldForInt( temp.Rows[0]["product_id"]);
-                    pm.ProductCode = temp.Rows[0]["product_sku"].ToString();
-                    pm.ProductName = temp.Rows[0]["product_name"].ToString();
-                    pm.HppUnit = ModUtils.GetFieldForNum(temp.Rows[0]["hpp_unit_cost"]);
-                    pm.HppUnitReal = ModUtils.GetFieldForNum(temp.Rows[0]["hpp_unit_real"]);
+                    pm.ProductId = ModUtils.GetFieldForInt( dt.Rows[0]["product_id"]);
+                    pm.ProductCode = dt.Rows[0]["product_sku"].ToString();
+                    pm.ProductName = dt.Rows[0]["product_name"].ToString();
+                    pm.HppUnit = ModUtils.GetFieldForNum(dt.Rows[0]["hpp_unit_cost"]);
+                    pm.HppUnitReal = ModUtils.GetFieldForNum(dt.Rows[0]["hpp_unit_real"]);
                 }
                 return pm;
             }
@@ -530,7 +530,7 @@ namespace ERPService.Dao
                                 product_id = @2
                             ";
 
-                string remarks = @"
+                string sqlLevel = @"
                             UPDATE product_price_level SET
 	                             product_price = @1
 	                            ,product_price_final = (@1 - discount_price)
@@ -540,7 +540,7 @@ namespace ERPService.Dao
 
                 foreach (ProductPrice pc in pcList) {
                     db.execUpdateSQL(SQL, pc.Price, pc.ProductId);
-                    db.execUpdateSQL(remarks, pc.Price, pc.ProductId);
+                    db.execUpdateSQL(sqlLevel, pc.Price, pc.ProductId);
                 }
 
                 return result;
@@ -607,10 +607,10 @@ namespace ERPService.Dao
                         LIMIT 1
                         ";
             try {
-                DataTable count = db.execSQL(SQL, productId, qty);
-                if (count.Rows.Count > 0)
+                DataTable dt = db.execSQL(SQL, productId, qty);
+                if (dt.Rows.Count > 0)
                 {
-                    return ModUtils.GetFieldForNum(count.Rows[0]["discount"]);
+                    return ModUtils.GetFieldForNum(dt.Rows[0]["discount"]);
                 }
 
                 // No level reached means no discount.
@@ -665,7 +665,7 @@ namespace ERPService.Dao
         }
         #endregion
 
-        #region Production Konversi
+        #region Product Konversi
         public string ProductKonversiAddUpdate(ProductConversi pc)
         {
             string result;

@@ -500,7 +500,7 @@ namespace ERPService.Dao
                                                         , sale.SaleId, sale.SaleDate, sale.SaleCode
                                                         , sale.TotalPrice, sale.IsTunai ? "Y" : "N", sale.Remarks));
 
-                DataTable dtIttmStokGudang;
+                DataTable dtItemStokGudang;
 
                 foreach (SaleItems itm in sale.Items)
                 {
@@ -529,10 +529,10 @@ namespace ERPService.Dao
                     //2.a) update stok item gudang, tambah
 
                     //get stok gudang raw material
-                    dtIttmStokGudang = db.execSQL("SELECT * FROM proc_sale_item_merge_convert(@1, @2)"
+                    dtItemStokGudang = db.execSQL("SELECT * FROM proc_sale_item_merge_convert(@1, @2)"
                                                             , itm.ProductId, itm.Qty);
 
-                    foreach (DataRow dr in dtIttmStokGudang.Rows)
+                    foreach (DataRow dr in dtItemStokGudang.Rows)
                     {
                         db.execScalar("proc_inventory_item_addupdate"
                                         , ModUtils.GetFieldForInt(dr["product_id"])

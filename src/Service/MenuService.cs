@@ -28,11 +28,11 @@ namespace ERPService.Service
             catch (Exception) { throw; }
         }
 
-        public void MenuAddUpdate(MenuData tgm)
+        public void MenuAddUpdate(MenuData menu)
         {
             try
             {
-                menuDao.MenuAddUpdate(tgm);
+                menuDao.MenuAddUpdate(menu);
             }
             catch (Exception) { throw; }
         }
