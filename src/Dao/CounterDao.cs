@@ -19,13 +19,11 @@ namespace ERPService.Dao
 
         public long GetCounterById(string Id)
         {
-            long hasil;
             try
             {
                 // The unboxing cast needs the scalar to be a boxed long. An int or a null result
                 // throws InvalidCastException or NullReferenceException.
-                hasil = (long)db.execScalar("utils_master_counter", Id);
-                return hasil;
+                return (long)db.execScalar("utils_master_counter", Id);
 
             }
             catch (Exception ex)
@@ -40,7 +38,7 @@ namespace ERPService.Dao
                 long hasil = GetCounterById(CounterType.CUSTOMER_CODE);
                 // "000000" pads to at least six digits, so 42 gives "000042". Values above 999999
                 // grow past six digits rather than being cut short.
-                return string.Format("{0}", hasil.ToString("000000"));
+                return hasil.ToString("000000");
 
             }
             catch (Exception ex)
@@ -53,7 +51,7 @@ namespace ERPService.Dao
             try
             {
                 long hasil = GetCounterById(CounterType.SUPPLIER_CODE);
-                return string.Format("{0}", hasil.ToString("000000"));
+                return hasil.ToString("000000");
 
             }
             catch (Exception ex)
@@ -179,8 +177,7 @@ namespace ERPService.Dao
                 long hasil = GetCounterById(CounterType.SALE_CODE);
                 // For example, counter 123, branch code "B1" and a date in March 2024 give
                 // "00123/B1/HJP/03/2024". The month comes from the date passed in, not from today.
-                string strHasil = string.Format("{0}/{1}/HJP/{2}", hasil.ToString("00000"), cabangCode, invDate.Date.ToString("MM/yyyy"));
-                return strHasil;
+                return string.Format("{0}/{1}/HJP/{2}", hasil.ToString("00000"), cabangCode, invDate.Date.ToString("MM/yyyy"));
 
             }
             catch (Exception ex)

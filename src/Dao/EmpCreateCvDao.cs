@@ -363,12 +363,10 @@ namespace ERPService.Dao
         
         public string TraineeTglSeleksi_Update(long traineeId, string tglSeleksi)
         {
-            string itm;
             string res;
             try
             {
-                itm = db.execScalar("sp_trainee_tgl_seleksi_save", traineeId, tglSeleksi).ToString();
-                res = itm;
+                res = db.execScalar("sp_trainee_tgl_seleksi_save", traineeId, tglSeleksi).ToString();
             }
             catch (Exception exc)
             {
@@ -389,8 +387,7 @@ namespace ERPService.Dao
                     itm = db.execScalar("sp_trainee_bulk_update", i.TraineeId, i.JenisPekerjaan, i.NamaKumiai, i.NamaPerusahaan, i.LamaKontrak, i.Keterangan).ToString();
                     if (itm.Trim() != string.Empty)
                     {
-                        res = itm;
-                        return res;
+                        return itm;
                     }
                 }
                 res = string.Empty;
@@ -462,13 +459,11 @@ namespace ERPService.Dao
 
         public string TraineeMonitorAddSiswa(TraineeMonitor itm)
         {
-            var itmv = string.Empty;
             string res;
 
             try
             {
-                itmv = db.execScalar("sp_trainee_addnew", itm.EmpId, itm.Tahun).ToString();
-                res = itmv;
+                res = db.execScalar("sp_trainee_addnew", itm.EmpId, itm.Tahun).ToString();
             }
             catch (Exception exc)
             {

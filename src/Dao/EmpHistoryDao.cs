@@ -111,9 +111,8 @@ namespace ERPService.Dao {
         /// Unlike the other AddUpdate methods, this one returns the procedure's own result text.
         /// </summary>
         public string HstBahasaJepangAddUpdate(Entity.HstBelajarJepang hst) {
-            String ret = string.Empty;
             try {
-                ret = this.db.execScalar("sp_hist_bahasa_jepang_addupdate",
+                return this.db.execScalar("sp_hist_bahasa_jepang_addupdate",
                     hst.Id,
                     hst.EmpId,
                     hst.LamaBelajar,
@@ -122,8 +121,6 @@ namespace ERPService.Dao {
                     hst.BlnKeluar,
                     hst.ThnKeluar,
                     hst.PeriodeJPN).ToString();
-
-                return ret;
             } catch (Exception ex) {
                 throw ex;
             }

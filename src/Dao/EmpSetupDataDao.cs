@@ -34,16 +34,14 @@ namespace ERPService.Dao
 
         public string LPKDataAddOrUpdate(MsLPK lpk)
         {
-            string result;
             try
             {
-                result = db.execScalar("sp_ms_lpk_addupdate", 
+                return db.execScalar("sp_ms_lpk_addupdate", 
                     new object[] { 
                         lpk.LpkId,
                         lpk.NamaLpk,
                         lpk.Alamat
                     }).ToString();
-                return result;
 
             }
             catch (Exception ex)
@@ -54,11 +52,9 @@ namespace ERPService.Dao
 
         public string LPKDataDelete(int lpkId)
         {
-            string result;
             try
             {
-                result = db.execScalar("sp_ms_lpk_delete", new object[] { lpkId }).ToString();
-                return result;
+                return db.execScalar("sp_ms_lpk_delete", new object[] { lpkId }).ToString();
             }
             catch (Exception ex)
             {
@@ -92,16 +88,14 @@ namespace ERPService.Dao
 
         public string CompanyDataAddOrUpdate(MsCompany comp)
         {
-            string result;
             try
             {
-                result = db.execScalar("sp_ms_company_addupdate",
+                return db.execScalar("sp_ms_company_addupdate",
                     new object[] { 
                         comp.CompanyId,
                         comp.NamaCompany,
                         comp.Alamat
                     }).ToString();
-                return result;
 
             }
             catch (Exception ex)
@@ -112,11 +106,9 @@ namespace ERPService.Dao
 
         public string CompanyDataDelete(int compId)
         {
-            string result;
             try
             {
-                result = db.execScalar("sp_ms_company_delete", new object[] { compId }).ToString();
-                return result;
+                return db.execScalar("sp_ms_company_delete", new object[] { compId }).ToString();
             }
             catch (Exception ex)
             {

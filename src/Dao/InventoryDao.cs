@@ -125,7 +125,7 @@ namespace ERPService.Dao {
                 uptFrom.UnitCost = mutasi.UnitCost;
                 // The cost of both legs comes from the unit cost the procedure returned, e.g. 5
                 // units at 2000 give a total of 10000, so the out and in amounts are equal.
-                uptFrom.TotalCost = (decimal)mutasi.QtyMutasi * mutasi.UnitCost;
+                uptFrom.TotalCost = mutasi.QtyMutasi * mutasi.UnitCost;
                 hasil = purchDao.InventoryItemUpdateAdd(uptFrom);
                 // The incoming movement for the destination is written only if the outgoing one
                 // succeeded; a non-empty message stops here with just the source leg recorded.
@@ -140,7 +140,7 @@ namespace ERPService.Dao {
                 uptTo.RefTransId = mutasi.MutasiId;
                 uptTo.Qty = mutasi.QtyMutasi;
                 uptTo.UnitCost = mutasi.UnitCost;
-                uptTo.TotalCost = (decimal)mutasi.QtyMutasi * mutasi.UnitCost;
+                uptTo.TotalCost = mutasi.QtyMutasi * mutasi.UnitCost;
                 hasil = purchDao.InventoryItemUpdateAdd(uptTo);
 
                 return hasil;
@@ -190,7 +190,7 @@ namespace ERPService.Dao {
                     upt.Qty = adj.FromQty - adj.ToQty;
                 }
                 upt.UnitCost = adj.UnitCost;
-                upt.TotalCost = (decimal)upt.Qty * upt.UnitCost;
+                upt.TotalCost = upt.Qty * upt.UnitCost;
 
                 purchDao = new PurchaseDao();
                 purchDao.db = db;
@@ -259,7 +259,7 @@ namespace ERPService.Dao {
                     upt.Qty = adj.FromQty - adj.ToQty;
                 }
                 upt.UnitCost = adj.UnitCost;
-                upt.TotalCost = (decimal)upt.Qty * upt.UnitCost;
+                upt.TotalCost = upt.Qty * upt.UnitCost;
 
                 purchDao = new PurchaseDao();
                 purchDao.db = db;
@@ -315,8 +315,6 @@ namespace ERPService.Dao {
         /// and ExpiredDate must be a YYYY-MM-DD string.
         /// </summary>
         public string InventoryBatchAdjustAdd(AdjustBatchExpired exp) {
-            string         hasil = string.Empty;
-
             try {
                 SQL = @"
                             INSERT INTO inventory_item_batch(
@@ -345,9 +343,7 @@ namespace ERPService.Dao {
                                         ,exp.QtyAdjust
                                         ,exp.QtySaldo
                                         );               
-                hasil = string.Empty;
-
-                return hasil;
+                return string.Empty;
             }
             catch (Exception ex) {
                 throw ex;

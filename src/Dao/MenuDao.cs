@@ -91,13 +91,11 @@ namespace ERPService.Dao
 
         public string MenuDelete(int MenuId)
         {
-            string hasil;
             try
             {
                 // ToString on the scalar throws NullReferenceException if menu_remove returns
                 // null.
-                hasil = db.execScalar("menu_remove", MenuId).ToString();
-                return hasil;
+                return db.execScalar("menu_remove", MenuId).ToString();
             }
             catch (Exception ex)
             {

@@ -74,7 +74,7 @@ namespace ERPService.Dao {
                 DataTable dt = this.db.execSQL(SQL, invoiceId);
                 // COUNT(*) always returns one row, so Rows[0] exists; an id with no invoice counts
                 // 0 and reads as not settled.
-                return ModUtils.GetFieldForInt(dt.Rows[0][0]) > 0 ? true : false;
+                return ModUtils.GetFieldForInt(dt.Rows[0][0]) > 0;
             } catch (Exception ex) {
                 throw ex;
             }
@@ -131,10 +131,8 @@ namespace ERPService.Dao {
 
         public string PaymentDelete(Payment pay) {
             try {
-                string ret = this.db.execScalar("sp_payment_invoice_delete",
+                return this.db.execScalar("sp_payment_invoice_delete",
                     pay.PaymentId, pay.InvoiceId, pay.Remarks, pay.CreateBy).ToString();
-
-                return ret;
             } catch (Exception ex) {
                 throw ex;
             }

@@ -389,10 +389,8 @@ namespace ERPService.Dao
 
         public string ProductStokInitAdd(ProductMaster pm)
         {
-            string result = string.Empty;
             try {
-                result = db.execScalar("proc_product_stok_init_add", pm.ProductId, pm.QtyAwal, pm.HppUnit).ToString();
-                return result;
+                return db.execScalar("proc_product_stok_init_add", pm.ProductId, pm.QtyAwal, pm.HppUnit).ToString();
             }
             catch (Exception ex) {
                 throw ex;
@@ -518,7 +516,6 @@ namespace ERPService.Dao
 
         public string ProductPricingAdd(List<ProductPrice> pcList)
         {
-            string result = string.Empty;
             try {
                 // Each price is written to the product and then to all of that product's quantity
                 // levels; each statement runs on its own, so a failure partway leaves earlier
@@ -543,7 +540,7 @@ namespace ERPService.Dao
                     db.execUpdateSQL(sqlLevel, pc.Price, pc.ProductId);
                 }
 
-                return result;
+                return string.Empty;
             }
             catch (Exception ex) {
                 throw ex;
@@ -579,13 +576,10 @@ namespace ERPService.Dao
 
         public string ProductPriceLevelAdd(ProductPrice pc)
         {
-            string result;
             try
             {
-                result = db.execScalar("prod_product_price_level_add",
+                return db.execScalar("prod_product_price_level_add",
                     pc.ProductId, pc.QtyLevel, pc.Price, pc.Diskon, pc.Price - pc.Diskon).ToString();
-
-                return result;
             }
             catch (Exception ex) {
                 throw ex;
@@ -639,11 +633,9 @@ namespace ERPService.Dao
         #region SATUAN BARANG
         public string SatuanBarangAddOrUpdate(string KodeSatuan, string NamaSatuan, bool IsNew)
         {
-            string result;
             try
             {
-                result = db.execScalar("proc_uom_add_update", KodeSatuan, NamaSatuan, IsNew).ToString();
-                return result;
+                return db.execScalar("proc_uom_add_update", KodeSatuan, NamaSatuan, IsNew).ToString();
             }
             catch (Exception ex)
             {
@@ -652,11 +644,9 @@ namespace ERPService.Dao
         }
         public string SatuanBarangDelete(string KodeSatuan)
         {
-            string result;
             try
             {
-                result = db.execScalar("proc_uom_delete", KodeSatuan).ToString();
-                return result;
+                return db.execScalar("proc_uom_delete", KodeSatuan).ToString();
             }
             catch (Exception ex)
             {
@@ -668,12 +658,9 @@ namespace ERPService.Dao
         #region Product Konversi
         public string ProductKonversiAddUpdate(ProductConversi pc)
         {
-            string result;
             try
             {
-                result = db.execScalar("proc_product_conversi_add_update", pc.FromProductId, pc.ToProductId, pc.QtyConvert, pc.IsNew).ToString();
-
-                return result;
+                return db.execScalar("proc_product_conversi_add_update", pc.FromProductId, pc.ToProductId, pc.QtyConvert, pc.IsNew).ToString();
             }
             catch (Exception ex)
             {

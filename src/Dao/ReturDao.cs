@@ -324,7 +324,7 @@ namespace ERPService.Dao
                 }
                 
                 item.UnitCost = rc.UnitCost;
-                item.TotalCost = (decimal)item.Qty * item.UnitCost;
+                item.TotalCost = item.Qty * item.UnitCost;
 
                 RetMsg = purchDao.InventoryItemUpdateAdd(item);
 

@@ -82,8 +82,7 @@ namespace ERPService.Dao
                                                                     , itm.TotalHppReal));
 
                     //kurangi stok gudang
-                    TransMutasi itmTran = null;
-                    itmTran = new TransMutasi();
+                    TransMutasi itmTran = new TransMutasi();
                     itmTran.TransDate = sale.SaleDate;
                     itmTran.IOFlag = "O";
                     itmTran.GudangCode = "GST";//GST
@@ -592,19 +591,16 @@ namespace ERPService.Dao
 
         public int InvoicePrintLogAdd(InvoicePrintLog log)
         {
-            int retNilai;
             try
             {
                 log.PrintCount = ModUtils.GetFieldForInt(
                      db.execScalar("sp_invoice_print_log_add", log.InvoiceId, log.PrintBy, log.Remarks));
-
-                retNilai = log.PrintCount;
             }
             catch (Exception ex)
             {
                 throw ex;
             }
-            return retNilai;
+            return log.PrintCount;
         }
 
         public string SaleProductRevisiAdd(SaleItemChange item)
@@ -675,14 +671,10 @@ namespace ERPService.Dao
         {
             try
             {
-                string retValue = string.Empty;
-
-                retValue = db.execScalar("sp_invoice_discount_change"
+                return db.execScalar("sp_invoice_discount_change"
                                             , inv.InvoiceId
                                             , inv.Discount
                                             , inv.CreateBy).ToString();
-
-                return retValue;
             }
             catch (Exception ex)
             {

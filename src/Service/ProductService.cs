@@ -388,9 +388,7 @@ namespace ERPService.Service
 
             try
             {
-                string    Err= pdkDao.SatuanBarangDelete(KodeSatuan);
-
-                return Err;
+                return pdkDao.SatuanBarangDelete(KodeSatuan);
             }
             catch (Exception ex)
             {
