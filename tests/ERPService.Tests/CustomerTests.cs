@@ -22,7 +22,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void C1_ManageCustomers()
+        public void ManageCustomers()
         {
             long next = long.Parse(ctr.GenCustomerNo()) + 1;
             var c = NewCustomer();
@@ -42,7 +42,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void C2_ManageSuppliers()
+        public void ManageSuppliers()
         {
             long next = long.Parse(ctr.GenSupplierNo()) + 1;
             var s = new Supplier { Name = TestData.Code("SP"), Address = "Jl. Melati", Email = "s@sup.id", Telp = "0822" };
@@ -64,7 +64,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void C3_ManageSalesmen()
+        public void ManageSalesmen()
         {
             var m = new Salesman { Name = TestData.Code("SM"), NoHp = "0833", Address = "Jl. Kenanga", Email = "m@sales.id" };
             Assert.Equal("", svc.SalesmanAddUpdate(m));

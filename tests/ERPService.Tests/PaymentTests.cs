@@ -48,7 +48,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void Y1_TakePayment_InCashAndFromDeposit()
+        public void TakePayment_InCashAndFromDeposit()
         {
             Assert.Contains(Rows(svc.GetPaymentMethodList()), r => r["pay_method_code"].Equals("DPST"));
             int c = CustomerWithDeposit();
@@ -66,7 +66,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void Y2_CancelPayment_RestoresBalanceAndDeposit()
+        public void CancelPayment_RestoresBalanceAndDeposit()
         {
             int c = CustomerWithDeposit();
             var s = NewSale(c, 100000);
@@ -81,7 +81,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void Y3_RefundOverpaidInvoice_InCashAndToDeposit()
+        public void RefundOverpaidInvoice_InCashAndToDeposit()
         {
             int c = NewCustomer();
             var s = NewSale(c, 100000);
@@ -99,7 +99,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void Y4_OtherIncomeAndExpenseEntries()
+        public void OtherIncomeAndExpenseEntries()
         {
             string note = TestData.Code("FT");
             Assert.Equal("", svc.FinTransSave(new FinTrans { TransDate = Today, TransTypeCode = "PEND_LAIN", IOFlag = "I",
@@ -115,7 +115,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void Y5_PettyCashOut()
+        public void PettyCashOut()
         {
             int typeId = (int)svc.GetKasKeluarTypeList().Rows[0]["id"];
             string bukti = TestData.Code("KK");
@@ -128,7 +128,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void B7_PayPurchaseInvoice()
+        public void PayPurchaseInvoice()
         {
             var ps = new PurchaseService();
             var pm = new PurchaseMaster { PurchaseDate = Today, TotalItemsCost = 180000, KurirCost = 20000, GudangCode = "GST",

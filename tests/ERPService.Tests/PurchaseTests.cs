@@ -68,7 +68,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void B1_RecordPurchase_StockIn_InvoiceOpen()
+        public void RecordPurchase_StockIn_InvoiceOpen()
         {
             var (sup, pm, pc) = Bought(5000);
             Assert.StartsWith("PC", pc.PurchaseNo);
@@ -86,7 +86,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void B2_CopyToOnline_StockInThere()
+        public void CopyToOnline_StockInThere()
         {
             int sup = NewSupplier(Online(() => new CustomerService()));
             ProductMaster pm = NewProduct(2000, 0, Online(() => new ProductService()));
@@ -108,7 +108,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void B2_ProductMissingOnline_Refused()
+        public void ProductMissingOnline_Refused()
         {
             ProductMaster on = NewProduct(2000, 0, Online(() => new ProductService()));
             ProductMaster pm = NewProduct(2000);
@@ -122,7 +122,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void B3_CorrectLine_StockAndInvoiceFollow()
+        public void CorrectLine_StockAndInvoiceFollow()
         {
             var (sup, pm, pc) = Bought();
             var k = new ItemKoreksi
@@ -147,7 +147,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void B4_SupplierChange_WithAuditEntry()
+        public void SupplierChange_WithAuditEntry()
         {
             var (sup, pm, pc) = Bought();
             int to = NewSupplier();
@@ -163,7 +163,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void B5_ReturnGoods_StockOut()
+        public void ReturnGoods_StockOut()
         {
             var (sup, pm, pc) = Bought();
             DataRow l = svc.GetPurchaseItemsLookUp(pc.PurchaseId).Rows[0];
@@ -182,7 +182,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void B6_ApplyReturnToInvoice()
+        public void ApplyReturnToInvoice()
         {
             var (sup, pm, pc) = Bought();
             PurchaseReturn prt = Return(pc, pm, 2), second = Return(pc, pm, 2);

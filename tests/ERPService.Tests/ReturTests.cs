@@ -44,7 +44,7 @@ namespace ERPService.Tests
         static decimal Balance(long saleId) => new SaleService().InvoiceDataBySaleId(saleId).InvoiceBalance;
 
         [Fact]
-        public void R1_SaleReturn_BringsGoodsBackAndLowersInvoice()
+        public void SaleReturn_BringsGoodsBackAndLowersInvoice()
         {
             int pid = NewProduct(5).ProductId;
             Purchase(pid, 10);
@@ -63,7 +63,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void R1_PurchaseReturn_SendsGoodsOut()
+        public void PurchaseReturn_SendsGoodsOut()
         {
             int pid = NewProduct(5).ProductId;
             var pm = Purchase(pid, 10);
@@ -90,7 +90,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void R2_Correction_MovesStockLineAndInvoice()
+        public void Correction_MovesStockLineAndInvoice()
         {
             var rc = PostedReturn(out int pid, out SaleMaster sale);
             Assert.Equal("", rs.ReturSaleChange(rc));

@@ -39,7 +39,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void S1_SaleTakesStockAndMakesInvoice()
+        public void SaleTakesStockAndMakesInvoice()
         {
             int p = NewProduct(10000, 10).ProductId;
             var sale = NewSale(NewCustomer(), Line(p, 4, 15000));
@@ -57,7 +57,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void S2_BrowseSalesAndInvoices()
+        public void BrowseSalesAndInvoices()
         {
             int p = NewProduct(10000, 10).ProductId, cust = NewCustomer();
             var open = Sell(NewSale(cust, Line(p, 2, 15000)));
@@ -77,7 +77,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void S3_ShipSale()
+        public void ShipSale()
         {
             var sale = Sell(NewSale(NewCustomer(), Line(NewProduct(10000, 5).ProductId, 1, 15000)));
             var sp = new Shipment { SaleId = sale.SaleId, InvoiceId = sale.InvoiceId, TrackNo = "", ShipmentDate = Today,
@@ -97,7 +97,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void S4_SecondPrintRaisesPrintCount()
+        public void SecondPrintRaisesPrintCount()
         {
             var sale = Sell(NewSale(NewCustomer(), Line(NewProduct(10000, 5).ProductId, 1, 15000)));
             Assert.Equal(0, svc.InvoiceGetPrintCount(sale.InvoiceId));
@@ -108,7 +108,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void S5_StoreData()
+        public void StoreData()
         {
             Cstore old = svc.GetStoreData();
             var store = new Cstore { Name = TestData.Code("Toko"), Address = "Jl. Baru 3", Phone = "021-555" };
@@ -122,7 +122,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void S6_ReviseLines()
+        public void ReviseLines()
         {
             int a = NewProduct(10000, 10).ProductId, b = NewProduct(10000, 10).ProductId;
             var sale = Sell(NewSale(NewCustomer(), Line(a, 4, 15000)));
@@ -144,7 +144,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void S7_ChangeInvoiceHeader()
+        public void ChangeInvoiceHeader()
         {
             string name = TestData.Code("SM");
             cus.SalesmanAddUpdate(new Salesman { Name = name });
@@ -167,7 +167,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void S8_SaleReturnOldPath()
+        public void SaleReturnOldPath()
         {
             int p = NewProduct(10000, 10).ProductId;
             var sale = Sell(NewSale(NewCustomer(), Line(p, 4, 15000)));

@@ -44,7 +44,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T1_ManageLpk()
+        public void ManageLpk()
         {
             string name = TestData.Code("LPK");
             Assert.Equal("", setup.LPKDataAddOrUpdate(new MsLPK { NamaLpk = name, Alamat = "Bekasi" }));
@@ -61,7 +61,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T2_ManageCompanies()
+        public void ManageCompanies()
         {
             int id = NewCompany();
             string name = TestData.Code("CO");
@@ -74,7 +74,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T3_StudentBiodata()
+        public void StudentBiodata()
         {
             var e = NewStudent();
             DataRow r = Row(setup.BiodataSiswaList(), "emp_id", e.EmpId);
@@ -103,7 +103,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T4_PretestScores()
+        public void PretestScores()
         {
             var e = NewStudent();
             var n = new NilaiSiswa { empId = e.EmpId, testDate = "2024-05-02" };
@@ -119,7 +119,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T9_CompanyOrders()
+        public void CompanyOrders()
         {
             string note = TestData.Code("OR"), filter = " AND om.comments = '" + note + "'";
             long orderId = NewOrder(note);
@@ -149,7 +149,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T13_ReadLookupByName()
+        public void ReadLookupByName()
         {
             DataTable dt = new EmpKatalogService().execSqlTableOrView("ms_pendidikan");
             Assert.Equal(("SD", "SMP"), ((string)dt.Rows[0]["pddk_desc_indo"], (string)dt.Rows[1]["pddk_desc_indo"]));
@@ -157,7 +157,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T5_EducationHistory()
+        public void EducationHistory()
         {
             long emp = NewStudent().EmpId;
             var p = new HstPendidikan { EmpId = emp, PendidikanId = 3, BlnMasuk = "07", ThnMasuk = "2015", BlnKeluar = "06", ThnKeluar = "2018", NamaSekolah = "SMA 1", JurusanJPN = "理科" };
@@ -174,7 +174,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T6_JapaneseStudyHistory()
+        public void JapaneseStudyHistory()
         {
             long emp = NewStudent().EmpId;
             var b = new HstBelajarJepang { EmpId = emp, LamaBelajar = "6 bulan", BlnMasuk = "01", ThnMasuk = "2023", BlnKeluar = "06", ThnKeluar = "2023", PeriodeJPN = "2023年1月～6月" };
@@ -191,7 +191,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T7_WorkHistory()
+        public void WorkHistory()
         {
             long emp = NewStudent().EmpId;
             var w = new HstPekerjaan { EmpId = emp, GajiJPY = 30000, BlnMasuk = "01", ThnMasuk = "2019", BlnKeluar = "12", ThnKeluar = "2021", NamaPerusahaan = "PT Maju", PosisiKerjaJPN = "溶接工", PeriodeJPN = "2019年～2021年" };
@@ -208,7 +208,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T8_Family()
+        public void Family()
         {
             long emp = NewStudent().EmpId;
             var k = new HstKeluarga { EmpId = emp, KeluargaCode = "AYAH", Nama = "Slamet", Usia = 50, Pekerjaan = "農業", JenisKerja = "自営" };
@@ -225,7 +225,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T10_StudentCv()
+        public void StudentCv()
         {
             long emp = NewStudent().EmpId;
             hst.HstPendidikanAddUpdate(new HstPendidikan { EmpId = emp, PendidikanId = 3, NamaSekolah = "SMA 1" });
@@ -253,7 +253,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T11_StudentReport()
+        public void StudentReport()
         {
             var e = NewStudent();
             string filter = " AND emp.emp_id = " + e.EmpId;
@@ -264,7 +264,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T12_TraineeMonitoring()
+        public void TraineeMonitoring()
         {
             long emp = NewStudent().EmpId;
             string filter = " AND trn.emp_id = " + emp;
@@ -290,7 +290,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T12_TraineeTwiceRefused()
+        public void TraineeTwiceRefused()
         {
             long emp = NewStudent().EmpId;
             Assert.Equal("", cv.TraineeMonitorAddSiswa(new TraineeMonitor { EmpId = emp, Tahun = 2024 }));
@@ -299,7 +299,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T9_StudentTwiceInOrderRefused()
+        public void StudentTwiceInOrderRefused()
         {
             long orderId = NewOrder(TestData.Code("OR"));
             var itm = new OrderCompanyItem { orderId = orderId, empId = NewStudent().EmpId, empStatusCode = "SELEKSI" };
@@ -309,7 +309,7 @@ namespace ERPService.Tests
         }
 
         [Fact]
-        public void T13_BadNameRefused()
+        public void BadNameRefused()
         {
             Assert.Throws<ArgumentException>(() => new EmpKatalogService().execSqlTableOrView("ms_agama; DROP TABLE ms_agama"));
         }
